@@ -1,0 +1,21 @@
+namespace TankDogs
+{
+#if WINDOWS || LINUX
+    /// <summary>
+    /// The main class.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            using (TDGameStateGame game = new TDGameStateGame())
+            {
+                game.Run();
+            }
+        }
+    }
+#endif
+}
