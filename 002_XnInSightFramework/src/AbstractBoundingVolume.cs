@@ -143,6 +143,11 @@ namespace XnInSightFramework
     #region Operators with Containment Types
     public virtual void Transform(Matrix transformation)
     { }
+
+    protected void Translate(Vector3 translation)
+    {
+      Transform(Matrix.CreateTranslation(translation));
+    }
     #endregion
 
     public void RemoveIntersection(AbstractBoundingVolume toRemove)

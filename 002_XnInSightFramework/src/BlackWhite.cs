@@ -43,9 +43,9 @@ namespace XnInSightFramework
       GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
 
       // Saved so the previously bound target is rebound after drawing into _Output.
-      RenderTarget target = device.GetRenderTarget(0);
+      RenderTargetBinding[] target = device.GetRenderTargets();
 
-      device.SetRenderTarget(0, _Output);
+      device.SetRenderTarget(_Output);
       #endregion
 
       #region parameter setting
@@ -58,10 +58,10 @@ namespace XnInSightFramework
       #endregion
 
       // If nothing was bound before, target is null, and passing null rebinds the back buffer.
-      device.SetRenderTarget(0, target as RenderTarget2D);
+      device.SetRenderTargets(target);
 
-      // Read only after _Output is unbound, as GetTexture requires the target to be inactive.
-      _ResultTexture = _Output.GetTexture();
+      // Read only after _Output is unbound, as a bound target cannot be read.
+      _ResultTexture = _Output;
     }
   }
 }

@@ -39,12 +39,12 @@ namespace XnInSightFramework {
         /// </summary>
         private void Init(){
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-            tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, 1, device.PresentationParameters.BackBufferFormat);
+            tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             // The bright-pass target follows the back buffer size, so it is recreated on every
             // window resize.
             XnInSightGame.GetInstance().OnWindowResize += (s, e) =>
             {
-                tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, 1, device.PresentationParameters.BackBufferFormat);
+                tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             };
             Threshold = 0.25f;
             _GaussianBlur.BlurTargetSize = 0.5f;
@@ -70,32 +70,32 @@ namespace XnInSightFramework {
         {
             GraphicsDevice gd = XnInSightGame.GetInstance().GraphicsDevice;
             // Remembered so that each pass can rebind the previous target afterwards.
-            RenderTarget lastRT = gd.GetRenderTarget(0);
+            RenderTargetBinding[] lastRT = gd.GetRenderTargets();
 
             // Pass one writes only the brightest pixels of input slot 0, which must be set before
             // calling.
-            gd.SetRenderTarget(0, tempRendertarget);
+            gd.SetRenderTarget(tempRendertarget);
             gd.Clear(Color.Black);
             Parameters["InputTexture"].SetValue(_InputTextures[0]);
             XnGraphicsHelper.DrawSnippetToFullScreenQuad(_EffectedArea, _InputTextures[0].Width, _InputTextures[0].Height, this, this.CurrentTechnique.Passes["ExtractBrightest"]);
 
-            // The target is unbound before GetTexture reads it, because a bound render target
+            // The target is unbound before the blur reads it, because a bound render target
             // cannot be read.
-            gd.SetRenderTarget(0, lastRT as RenderTarget2D);
+            gd.SetRenderTargets(lastRT);
 
-            _GaussianBlur.SetInputTexture(0, tempRendertarget.GetTexture());
+            _GaussianBlur.SetInputTexture(0, tempRendertarget);
             _GaussianBlur.CalculatePosteffectResult();
 
             // Pass two combines the blurred bright pixels with the original input into _Output.
-            gd.SetRenderTarget(0, _Output);
+            gd.SetRenderTarget(_Output);
             gd.Clear(Color.Black);
             Parameters["InputTexture"].SetValue(_GaussianBlur.ResultTexture);
             Parameters["OriginalTexture"].SetValue(_InputTextures[0]);
             XnGraphicsHelper.DrawSnippetToFullScreenQuad(_EffectedArea, _InputTextures[0].Width, _InputTextures[0].Height, this, this.CurrentTechnique.Passes["Combine"]);
 
-            gd.SetRenderTarget(0, lastRT as RenderTarget2D);
+            gd.SetRenderTargets(lastRT);
             // ResultTexture changes only here, so it is stale until this method has run.
-            _ResultTexture = _Output.GetTexture();
+            _ResultTexture = _Output;
             
         }
     }

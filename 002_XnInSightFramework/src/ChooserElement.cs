@@ -21,9 +21,9 @@ namespace XnInSightFramework
             this.Title = Title;
             // Without image paths, both images are a single grey pixel at 0.7 alpha, slightly
             // lighter when selected.
-            Image = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Vector4);
+            Image = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, false, SurfaceFormat.Vector4);
             Image.SetData<Vector4>(new Vector4[1] { new Vector4(0.4f, 0.4f, 0.4f, 0.7f) });
-            ImageSelected = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Vector4);
+            ImageSelected = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, false, SurfaceFormat.Vector4);
             ImageSelected.SetData<Vector4>(new Vector4[1] { new Vector4(0.5f, 0.5f, 0.5f, 0.7f) });
         }
 

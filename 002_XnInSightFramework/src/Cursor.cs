@@ -60,7 +60,7 @@ namespace XnInSightFramework
         public void Draw()
         {
             SpriteBatch _spriteBatch = XnInSightGame.GetInstance().GlobalSpriteBatch;
-            _spriteBatch.Begin(SpriteBlendMode.AlphaBlend,SpriteSortMode.Deferred,SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             if (_picked)
             {
                 // Both images are centered using the standard image's size.

@@ -54,12 +54,6 @@ namespace XnInSightFramework
             // draw 12 lines => 24 indices
             int[] Indices = new int[24];
 
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-
-            // The current declaration is saved and restored at the end so later draws with other
-            // vertex formats are not affected.
-            VertexDeclaration oldVertexDecl = device.VertexDeclaration;
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
 
             Vertices[0].Position.X = min.X;
             Vertices[0].Position.Y = min.Y;
@@ -147,8 +141,40 @@ namespace XnInSightFramework
             // 12 is the line count, which equals Indices.Length / 2.
             vectorLine.DrawAABoundingBox(Vertices, Indices, 12);
             vectorLine.EndColorPass();
+        }
 
-            device.VertexDeclaration = oldVertexDecl;
+        /// <summary>
+        /// Draws the sphere as three circles of 24 lines each, around the X, Y and Z axes. Spheres
+        /// are bounding volumes, so the box switch covers them.
+        /// </summary>
+        public static void DrawSphere(AbstractCamera cam, BoundingSphere sphere, Vector4 color)
+        {
+            if (!DrawBoxes) return;
+
+            const int segments = 24;
+            VertexPositionColor[] Vertices = new VertexPositionColor[3 * segments];
+            int[] Indices = new int[6 * segments];
+            for (int i = 0; i < segments; i++)
+            {
+                float angle = MathHelper.TwoPi * i / segments;
+                float c = (float)System.Math.Cos(angle) * sphere.Radius;
+                float s = (float)System.Math.Sin(angle) * sphere.Radius;
+                Vertices[i].Position = sphere.Center + new Vector3(0, c, s);
+                Vertices[segments + i].Position = sphere.Center + new Vector3(c, 0, s);
+                Vertices[2 * segments + i].Position = sphere.Center + new Vector3(c, s, 0);
+                for (int circle = 0; circle < 3; circle++)
+                {
+                    Indices[2 * (circle * segments + i)] = circle * segments + i;
+                    Indices[2 * (circle * segments + i) + 1] = circle * segments + (i + 1) % segments;
+                }
+            }
+
+            VectorLines vectorLine = VectorLines.getInstance();
+            vectorLine.World = Matrix.Identity;
+            vectorLine.DrawColor = color;
+            vectorLine.BeginColorPass();
+            vectorLine.DrawAABoundingBox(Vertices, Indices, 3 * segments);
+            vectorLine.EndColorPass();
         }
 
         public static void DrawLine(AbstractCamera cam, Vector3 a, Vector3 b, Vector4 color)
@@ -158,10 +184,6 @@ namespace XnInSightFramework
             VertexPositionColor[] Vertices = new VertexPositionColor[2];
             int[] Indices = new int[2];
 
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-
-            VertexDeclaration oldVertexDecl = device.VertexDeclaration;
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
 
             Vertices[0].Position = a;
             Vertices[1].Position = b;
@@ -176,8 +198,6 @@ namespace XnInSightFramework
             // The box routine also draws a single line: one index pair, one line.
             vectorLine.DrawAABoundingBox(Vertices, Indices, 1);
             vectorLine.EndColorPass();
-
-            device.VertexDeclaration = oldVertexDecl;
         }
 
         public static void DrawTriangle(AbstractCamera cam, Vector3 a, Vector3 b, Vector3 c, Vector4 color)
@@ -188,10 +208,6 @@ namespace XnInSightFramework
             // The three edges are stored as separate index pairs, so 6 indices draw 3 lines.
             int[] Indices = new int[6];
 
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-
-            VertexDeclaration oldVertexDecl = device.VertexDeclaration;
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
 
             Vertices[0].Position = a;
             Vertices[1].Position = b;
@@ -212,8 +228,6 @@ namespace XnInSightFramework
             vectorLine.BeginColorPass();
             vectorLine.DrawAABoundingBox(Vertices, Indices, 3);
             vectorLine.EndColorPass();
-
-            device.VertexDeclaration = oldVertexDecl;
         }
 
         public static void DrawRay(AbstractCamera cam, Ray r, float length, Vector4 color)
@@ -223,10 +237,6 @@ namespace XnInSightFramework
             VertexPositionColor[] Vertices = new VertexPositionColor[2];
             int[] Indices = new int[2];
 
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-
-            VertexDeclaration oldVertexDecl = device.VertexDeclaration;
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
 
             Vertices[0].Position = r.Position;
             // Direction is not normalized here. With Direction (0,0,2) and length 5 the line is 10
@@ -242,8 +252,6 @@ namespace XnInSightFramework
             vectorLine.BeginColorPass();
             vectorLine.DrawAABoundingBox(Vertices, Indices, 1);
             vectorLine.EndColorPass();
-
-            device.VertexDeclaration = oldVertexDecl;
         }
 
 

@@ -18,7 +18,7 @@ namespace XnInSightFramework
             Effect loadEffect = XnInSightGame.GetInstance().EmbeddedContent.Load<Effect>("Drawing");
             // Cloned so this instance's parameter values are not shared through the content
             // manager's cached effect.
-            _effect = loadEffect.Clone(XnInSightGame.GetInstance().GraphicsDevice);
+            _effect = loadEffect.Clone();
 
             // The SampleMap setter writes straight into the effect, so this must follow the
             // assignment of _effect.
@@ -56,20 +56,12 @@ namespace XnInSightFramework
         {
             device = XnInSightGame.GetInstance().GraphicsDevice;
 
-            device.RenderState.BlendFunction =
-                BlendFunction.Add;
-
             // Opaque drawing, unlike the additive Phong shader, so parts simply overwrite what is
             // behind them.
-            device.RenderState.AlphaBlendEnable = false;
+            device.BlendState = BlendState.Opaque;
 
-            
+            device.DepthStencilState = PhongShader.DepthLessEqual;
 
-            device.RenderState.DepthBufferFunction = CompareFunction.LessEqual;
-
-            device.RenderState.DepthBufferEnable = true;
-
-            _effect.Begin();
         }
 
         /// <summary>
@@ -79,7 +71,6 @@ namespace XnInSightFramework
         /// </summary>
         public override void EndColorPass()
         {
-            _effect.End();
         }
 
         /// <summary>
@@ -90,11 +81,10 @@ namespace XnInSightFramework
         public override void DrawModelMeshPartColorPass(ModelMesh mesh, ModelMeshPart part, Vector3 modelPositon, float optionalModelRadius)
         {
 
-            _effect.CurrentTechnique.Passes[0].Begin();
+            _effect.CurrentTechnique.Passes[0].Apply();
 
             DrawHelper(mesh, part);
 
-            _effect.CurrentTechnique.Passes[0].End();
         }
         #endregion
         /// <summary>
@@ -113,7 +103,6 @@ namespace XnInSightFramework
             _effect.Parameters["materialSpecular"].SetValue(value.SpecularColor);
             _effect.Parameters["materialShiny"].SetValue(value.Shiny);
 
-            _effect.CommitChanges();
         }
 
         #region Parameter Accessor

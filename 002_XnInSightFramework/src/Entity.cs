@@ -44,7 +44,7 @@ namespace XnInSightFramework {
             // width's list is created, so every mesh is expected to use the same width.
             _VertexBufferCopy = new List<VertexPositionNormalTextureTangentBinormal[]>();
 
-            if (Model.Meshes[0].IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits) {
+            if (Model.Meshes[0].MeshParts[0].IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits) {
                 _IndexBufferCopy16 = new List<short[]>();
                 _IndexElementSize = IndexElementSize.SixteenBits;
             } else {
@@ -57,19 +57,19 @@ namespace XnInSightFramework {
             int[] tmpIndex32;
 
             foreach (ModelMesh Mesh in Model.Meshes) {
-                // Vertex count is buffer bytes divided by the first part's stride, for example
-                // 5600 / 56 = 100. The data is read as the 56-byte tangent-frame layout.
-                tmpVert = new VertexPositionNormalTextureTangentBinormal[Mesh.VertexBuffer.SizeInBytes / Mesh.MeshParts[0].VertexStride];
-                Mesh.VertexBuffer.GetData(tmpVert);
+                // The parts of a mesh share one vertex buffer. The data is read as the 56-byte
+                // tangent-frame layout.
+                tmpVert = new VertexPositionNormalTextureTangentBinormal[Mesh.MeshParts[0].VertexBuffer.VertexCount];
+                Mesh.MeshParts[0].VertexBuffer.GetData(tmpVert);
                 _VertexBufferCopy.Add(tmpVert);
-                if (Mesh.IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits) {
-                    // 16-bit indices take 2 bytes each; 32-bit indices below take 4.
-                    tmpIndex16 = new short[Mesh.IndexBuffer.SizeInBytes / 2];
-                    Mesh.IndexBuffer.GetData(tmpIndex16);
+                if (Mesh.MeshParts[0].IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits) {
+                    // 16-bit indices here; 32-bit indices below.
+                    tmpIndex16 = new short[Mesh.MeshParts[0].IndexBuffer.IndexCount];
+                    Mesh.MeshParts[0].IndexBuffer.GetData(tmpIndex16);
                     _IndexBufferCopy16.Add(tmpIndex16);
                 } else {
-                    tmpIndex32 = new int[Mesh.IndexBuffer.SizeInBytes / 4];
-                    Mesh.IndexBuffer.GetData(tmpIndex32);
+                    tmpIndex32 = new int[Mesh.MeshParts[0].IndexBuffer.IndexCount];
+                    Mesh.MeshParts[0].IndexBuffer.GetData(tmpIndex32);
                     _IndexBufferCopy32.Add(tmpIndex32);
                 }
             }

@@ -17,8 +17,8 @@ namespace XnInSightFramework
 
         protected List<Posteffect> _availablePosteffects;
 
-        protected ResolveTexture2D _Color;
-        protected ResolveTexture2D _Depth;
+        protected RenderTarget2D _Color;
+        protected RenderTarget2D _Depth;
 
         protected bool _renderDepthMap;
 
@@ -138,7 +138,7 @@ namespace XnInSightFramework
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
             device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
 
-            device.SetRenderTarget(0, null);
+            device.SetRenderTarget(null);
             device.Clear(Color.Black);
 
             // This is set on every frame, so the depth pass always runs whatever RenderDepthMap
@@ -150,25 +150,24 @@ namespace XnInSightFramework
                 /////////////////////////////////////////////////////////////////////
                 /// Render Scene -> CamDepth
                 _currentPass = Pass.CamDepth;
+                device.SetRenderTarget(_Depth);
+                device.Clear(Color.Black);
                 // DrawScene reaches Beginn, DrawModelMeshPartColorPass and End, which read the
                 // current pass. The pass must therefore be set before the scene is drawn.
                 XnInSightGame.GetInstance().DrawScene(gameTime);
-                // The viewport is reset before resolving because the resolve textures are sized to
-                // the full back buffer.
+                // The viewport is reset because the targets are sized to the full back buffer.
                 device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
-                // The back buffer is copied into the depth texture and then cleared, so the colour
-                // pass starts from black.
-                device.ResolveBackBuffer(_Depth);
-                device.Clear(Color.Black);
             }
 
             /////////////////////////////////////////////////////////////////////
             /// Render Scene -> Color
             _currentPass = Pass.Color;
+            device.SetRenderTarget(_Color);
+            device.Clear(Color.Black);
             // This is the same scene, now drawn with the shaders' colour pass.
             XnInSightGame.GetInstance().DrawScene(gameTime);
+            device.SetRenderTarget(null);
             device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
-            device.ResolveBackBuffer(_Color);
             // After this clear, the visible image comes only from the AfterSceneRendering handler
             // or the default screen quad below.
             device.Clear(Color.Black);
@@ -250,15 +249,15 @@ namespace XnInSightFramework
 
             //Bug: Renders in windowed mode. Change Viewport to fit full window, create textures, set viewport back (Shit works.)
             Viewport oldViewport = device.Viewport;
-            // Both textures take the back buffer's size and format. The depth texture therefore
+            // Both targets take the back buffer's size and format. The depth texture therefore
             // stores depth as ordinary colour data.
             device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
-            _Color = new ResolveTexture2D(device,
+            _Color = new RenderTarget2D(device,
                 device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight,
-                1, device.PresentationParameters.BackBufferFormat);
-            _Depth = new ResolveTexture2D(device,
+                false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);
+            _Depth = new RenderTarget2D(device,
                 device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight,
-                1, device.PresentationParameters.BackBufferFormat);
+                false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);
             device.Viewport = oldViewport;
 
             //Bug: Renders in windowed mode. Handle this in size change of gameclass
@@ -266,15 +265,15 @@ namespace XnInSightFramework
             {
                 //Bug: Renders in windowed mode. Change Viewport to fit full window, create textures, set viewport back (Shit works.)
                 Viewport oldViewport1 = device.Viewport;
-                // Resolve targets must match the back buffer, so both are recreated at the new
+                // The targets must match the back buffer, so both are recreated at the new
                 // size whenever the window is resized.
                 device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
-                _Color = new ResolveTexture2D(device,
+                _Color = new RenderTarget2D(device,
                 device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight,
-                1, device.PresentationParameters.BackBufferFormat);
-                _Depth = new ResolveTexture2D(device,
+                false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);
+                _Depth = new RenderTarget2D(device,
                     device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight,
-                    1, device.PresentationParameters.BackBufferFormat);
+                    false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);
                 device.Viewport = oldViewport1;
             };
         }

@@ -105,7 +105,7 @@ namespace XnInSightFramework
 
             // A 1x1 texture is stretched over the menu rectangle in Draw, which gives a flat
             // translucent panel.
-            _MenuBackground = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            _MenuBackground = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             _MenuBackground.SetData(new Color[] { new Color(0.2f, 0.2f, 0.2f, 0.8f) });
 
             _DrawScreenQuad = XnInSightGame.GetInstance().EmbeddedContent.Load<Effect>("DrawScreenQuad");
@@ -301,13 +301,9 @@ namespace XnInSightFramework
             device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
 
             //2D -SpriteBatch
-            device.RenderState.AlphaBlendEnable = true;
             // With One/Zero blending, the background quad overwrites what lies under it.
             // SpriteBatch.Begin sets its own blend states for the panel.
-            device.RenderState.AlphaBlendOperation = BlendFunction.Add;
-            device.RenderState.DestinationBlend = Blend.Zero;
-            device.RenderState.AlphaFunction = CompareFunction.Always;
-            device.RenderState.SourceBlend = Blend.One;
+            device.BlendState = BlendState.Opaque;
 
             if (_BackgroundImage != null)
             {

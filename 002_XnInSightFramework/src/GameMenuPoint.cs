@@ -61,10 +61,10 @@ namespace XnInSightFramework
       InitConstructor();
 
       // Standard Pictures from memory
-      _Image = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Vector4);
+      _Image = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, false, SurfaceFormat.Vector4);
       _Image.SetData<Vector4>(new Vector4[] { new Vector4(0.4f, 0.4f, 0.4f, 0.7f) });
 
-      _ImageSelected = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Vector4);
+      _ImageSelected = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, 1, 1, false, SurfaceFormat.Vector4);
       _ImageSelected.SetData<Vector4>(new Vector4[] { new Vector4(0.5f, 0.5f, 0.5f, 0.7f) });
     }
     public GameMenuPoint(GameMenu Menu, string Name, string ImagePath, string SelectedImagePath)

@@ -50,10 +50,10 @@ namespace XnInSightFramework {
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
             // Half size per axis, so a 1280x720 back buffer gives a 640x360 temporary target.
             targetSize = .5f;
-            tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), 1, device.PresentationParameters.BackBufferFormat);
+            tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
 
             XnInSightGame.GetInstance().OnWindowResize += (s, e) => {
-                tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), 1, device.PresentationParameters.BackBufferFormat);
+                tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             };
 
             // One texel of the temporary target in texture coordinates, for example 1/640
@@ -70,9 +70,9 @@ namespace XnInSightFramework {
 
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
             // Saved so the caller's render target is restored after both passes.
-            RenderTarget oldRendertarget = device.GetRenderTarget(0);
+            RenderTargetBinding[] oldRendertarget = device.GetRenderTargets();
 
-            device.SetRenderTarget(0, tempRendertarget);
+            device.SetRenderTarget(tempRendertarget);
             device.Clear(Color.Black);
             Parameters["InputTexture"].SetValue(_InputTextures[0]);
             // SetInputTexture(0, ...) must be called first, because its size is read here and in
@@ -80,17 +80,17 @@ namespace XnInSightFramework {
             XnGraphicsHelper.DrawSnippetToFullScreenQuad(_EffectedArea, _InputTextures[0].Width, _InputTextures[0].Height,
                 this, CurrentTechnique.Passes["GaussBlurHorizontal"]);
 
-            device.SetRenderTarget(0, _Output);
+            device.SetRenderTarget(_Output);
             device.Clear(Color.Black);
             // The vertical pass reads the horizontal result, so the two passes must stay in this
             // order.
-            Parameters["InputTexture"].SetValue(tempRendertarget.GetTexture());
+            Parameters["InputTexture"].SetValue(tempRendertarget);
             XnGraphicsHelper.DrawSnippetToFullScreenQuad(_EffectedArea, _InputTextures[0].Width, _InputTextures[0].Height,
                 this, CurrentTechnique.Passes["GaussBlurVertical"]);
 
-            device.SetRenderTarget(0, oldRendertarget as RenderTarget2D);
+            device.SetRenderTargets(oldRendertarget);
 
-            _ResultTexture = _Output.GetTexture();
+            _ResultTexture = _Output;
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace XnInSightFramework {
             set {
                 targetSize = value;
                 GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-                tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), 1, device.PresentationParameters.BackBufferFormat);
+                tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
                 recalculateGaussParameters();
             }
         }

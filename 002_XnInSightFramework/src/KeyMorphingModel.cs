@@ -80,14 +80,14 @@ namespace XnInSightFramework
                 // The vertex data is read and blended as raw 4-byte floats. Example: 1000 vertices
                 // of 32 bytes give 8000 floats. Vertex elements that are not floats are blended as
                 // if they were.
-                currentVertexBuffer.Add(new float[keys[0].Meshes[meshIdx].VertexBuffer.SizeInBytes / 4]);
+                currentVertexBuffer.Add(new float[keys[0].Meshes[meshIdx].MeshParts[0].VertexBuffer.VertexCount * keys[0].Meshes[meshIdx].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4]);
             }
 
             for (int meshIdx = 0; meshIdx < vertexBuffers.Count; meshIdx++)
             {
                 for (int keyIdx = 0; keyIdx < keys.Count; keyIdx++)
                 {
-                    vertexBuffers[meshIdx].Add(new float[keys[keyIdx].Meshes[meshIdx].VertexBuffer.SizeInBytes / 4]);
+                    vertexBuffers[meshIdx].Add(new float[keys[keyIdx].Meshes[meshIdx].MeshParts[0].VertexBuffer.VertexCount * keys[0].Meshes[meshIdx].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4]);
                 }
             }
             
@@ -95,7 +95,7 @@ namespace XnInSightFramework
             {
                 for (int keyIdx = 0; keyIdx < keys.Count; keyIdx++)
                 {
-                    keys[keyIdx].Meshes[meshIdx].VertexBuffer.GetData<float>(vertexBuffers[meshIdx][keyIdx]);
+                    keys[keyIdx].Meshes[meshIdx].MeshParts[0].VertexBuffer.GetData<float>(vertexBuffers[meshIdx][keyIdx]);
                 }
             }
 
@@ -103,7 +103,7 @@ namespace XnInSightFramework
             // and baseModel already holds key 0's shape.
             for (int meshIdx = 0; meshIdx < keys[0].Meshes.Count; meshIdx++)
             {
-               keys[0].Meshes[meshIdx].VertexBuffer.GetData<float>(currentVertexBuffer[meshIdx]);
+               keys[0].Meshes[meshIdx].MeshParts[0].VertexBuffer.GetData<float>(currentVertexBuffer[meshIdx]);
             }
 
             // The key models are no longer needed once their vertex data has been copied.
@@ -151,7 +151,7 @@ namespace XnInSightFramework
                     }
                
                     // Runs even when no interval matched, and then uploads the unchanged buffer.
-                    baseModel.Meshes[i].VertexBuffer.SetData<float>(currentVertexBuffer[i]);
+                    baseModel.Meshes[i].MeshParts[0].VertexBuffer.SetData<float>(currentVertexBuffer[i]);
                 }
             }
         }

@@ -33,6 +33,13 @@ namespace XnInSightFramework
         #endregion
 
 
+        /// <summary>
+        /// The render states the passes switch between.
+        /// </summary>
+        internal static readonly DepthStencilState DepthLessEqual = new DepthStencilState() { DepthBufferFunction = CompareFunction.LessEqual };
+        private static readonly DepthStencilState DepthLessEqualNoWrite = new DepthStencilState() { DepthBufferFunction = CompareFunction.LessEqual, DepthBufferWriteEnable = false };
+        private static readonly BlendState AddLight = new BlendState() { ColorSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaSourceBlend = Blend.One, AlphaDestinationBlend = Blend.One };
+
         #region Constructor
         /// <summary>
         /// Constructor of the PhongShader
@@ -43,7 +50,7 @@ namespace XnInSightFramework
             // ContentManager hands back one shared instance per asset, so the effect is cloned to
             // keep this shader's parameter values separate from other users of the loaded effect.
             Effect loadEffect = XnInSightGame.GetInstance().EmbeddedContent.Load<Effect>("Phong");
-            _effect = loadEffect.Clone(XnInSightGame.GetInstance().GraphicsDevice);
+            _effect = loadEffect.Clone();
 
             // Some standart parameter settings like the default material and zeroed matrices
 
@@ -94,27 +101,18 @@ namespace XnInSightFramework
         public override void BeginColorPass()
         {
             device = XnInSightGame.GetInstance().GraphicsDevice;
-            device.RenderState.BlendFunction =
-                BlendFunction.Add;
-
             // One/One additive blending lets each lighting pass add its lights on top of what is
             // already drawn. DrawModelMeshPartColorPass switches blending off for the ambient pass
             // and back on afterwards.
-            device.RenderState.AlphaBlendEnable = true;
-            device.RenderState.DestinationBlend = Blend.One;
-
-
-            device.RenderState.SourceBlend = Blend.One;
+            device.BlendState = BlendState.Additive;
 
             // LessEqual rather than Less, so the lighting passes still pass the depth test on the
             // exact depth the ambient pass wrote for the same geometry.
-            device.RenderState.DepthBufferFunction = CompareFunction.LessEqual;
-
-            device.RenderState.DepthBufferEnable = true;
+            device.DepthStencilState = DepthLessEqual;
 
             // The normal-mapped variants share a technique with their base type. A type matching
             // none of these keeps the previous technique.
-            if (_materialTypeToDraw == Material.MaterialType.ColorOnlyMaterial)
+            if (_materialTypeToDraw == Material.MaterialType.ColorMaterial)
             {
                 _effect.CurrentTechnique = _effect.Techniques["ColorMaterial"];
             }
@@ -132,7 +130,6 @@ namespace XnInSightFramework
             }
             // The technique is fixed from here until End, so a material type change after this
             // call only affects technique choice at the next BeginColorPass.
-            _effect.Begin();
         }
 
         /// <summary>
@@ -142,7 +139,6 @@ namespace XnInSightFramework
         /// </summary>
         public override void EndColorPass()
         {
-            _effect.End();
         }
 
         /// <summary>
@@ -157,19 +153,18 @@ namespace XnInSightFramework
 
             // The ambient pass writes depth and overwrites color without blending, laying down the
             // base that the lighting passes add to.
-            device.RenderState.DepthBufferWriteEnable = true;
-            device.RenderState.AlphaBlendEnable = false;
+            device.DepthStencilState = DepthLessEqual;
+            device.BlendState = BlendState.Opaque;
 
-            _effect.CurrentTechnique.Passes["Ambient"].Begin();
+            _effect.CurrentTechnique.Passes["Ambient"].Apply();
 
             DrawHelper(mesh, part);
 
-            _effect.CurrentTechnique.Passes["Ambient"].End();
 
             // Lighting passes blend additively and do not write depth, so they only brighten
             // surfaces the ambient pass left visible.
-            device.RenderState.AlphaBlendEnable = true;
-            device.RenderState.DepthBufferWriteEnable = false;
+            device.BlendState = AddLight;
+            device.DepthStencilState = DepthLessEqualNoWrite;
 
             LightManager lightManager = LightManager.GetInstance();
 
@@ -212,11 +207,10 @@ namespace XnInSightFramework
                 if (lightsToCalculate == 4)
                 {
                     _effect.Parameters["lightsToCalculate"].SetValue(4);
-                    _effect.CurrentTechnique.Passes["Lighting"].Begin();
+                    _effect.CurrentTechnique.Passes["Lighting"].Apply();
 
                     DrawHelper(mesh, part);
 
-                    _effect.CurrentTechnique.Passes["Lighting"].End();
                     lightsToCalculate = 0;
                 }
             }
@@ -241,11 +235,10 @@ namespace XnInSightFramework
                 if (lightsToCalculate == 4)
                 {
                     _effect.Parameters["lightsToCalculate"].SetValue(4);
-                    _effect.CurrentTechnique.Passes["Lighting"].Begin();
+                    _effect.CurrentTechnique.Passes["Lighting"].Apply();
 
                     DrawHelper(mesh, part);
 
-                    _effect.CurrentTechnique.Passes["Lighting"].End();
                     lightsToCalculate = 0;
                 }
             }
@@ -255,11 +248,10 @@ namespace XnInSightFramework
             if (lightsToCalculate != 0)
             {
                 _effect.Parameters["lightsToCalculate"].SetValue(lightsToCalculate);
-                _effect.CurrentTechnique.Passes["Lighting"].Begin();
+                _effect.CurrentTechnique.Passes["Lighting"].Apply();
 
                 DrawHelper(mesh, part);
 
-                _effect.CurrentTechnique.Passes["Lighting"].End();
             }
         }
         #endregion
@@ -294,7 +286,7 @@ namespace XnInSightFramework
             // Textures are bound only when their flag is set. Otherwise the texture from a
             // previously drawn material stays bound in the effect. Color-only types never touch
             // DiffuseMap or SpecularMap.
-            if (value.Type == Material.MaterialType.ColorOnlyMaterial || value.Type == Material.MaterialType.ColorMaterialWithNormalMap)
+            if (value.Type == Material.MaterialType.ColorMaterial || value.Type == Material.MaterialType.ColorMaterialWithNormalMap)
             {
                 _effect.Parameters["materialAmbient"].SetValue(value.AmbientColor);
                 _effect.Parameters["materialDiffuse"].SetValue(value.DiffuseColor);
@@ -333,9 +325,6 @@ namespace XnInSightFramework
                 if (value.ParallaxNormalMapping == true)
                     _effect.Parameters["HeightMap"].SetValue(value.HeightMap);
             }
-            // Needed because materials are set while the effect is begun; without it, changed
-            // parameters are not sent to the device for the next draw.
-            _effect.CommitChanges();
 
         }
         #endregion

@@ -22,7 +22,7 @@ namespace XnInSightFramework {
 
 
         protected Posteffect(string effect)
-            : base(XnInSightGame.GetInstance().GraphicsDevice, XnInSightGame.GetInstance().Content.Load<Effect>(effect)) {
+            : base(XnInSightGame.GetInstance().Content.Load<Effect>(effect)) {
 
             Init();
         }
@@ -34,7 +34,7 @@ namespace XnInSightFramework {
         /// gives -1 and the whole string is used.
         /// </summary>
         protected internal Posteffect(string effect, bool UseEbeddedRessources)
-            : base(XnInSightGame.GetInstance().GraphicsDevice, UseEbeddedRessources ? XnInSightGame.GetInstance().EmbeddedContent.Load<Effect>(effect.Substring(effect.LastIndexOf('\\') + 1, effect.Length - (effect.LastIndexOf('\\') + 1))) : XnInSightGame.GetInstance().Content.Load<Effect>(effect)) {
+            : base(UseEbeddedRessources ? XnInSightGame.GetInstance().EmbeddedContent.Load<Effect>(effect.Substring(effect.LastIndexOf('\\') + 1, effect.Length - (effect.LastIndexOf('\\') + 1))) : XnInSightGame.GetInstance().Content.Load<Effect>(effect)) {
 
             Init();
         }
@@ -43,7 +43,7 @@ namespace XnInSightFramework {
         private void Init() {
             _Activated = true;
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-            _Output = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, 1, device.PresentationParameters.BackBufferFormat);
+            _Output = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             _ResultTexture = new Texture2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight);
 
             // Each instance registers its own handler with the game, so every constructed effect
@@ -73,7 +73,7 @@ namespace XnInSightFramework {
         /// </summary>
         public void SetViewport(Viewport newViewport) {
             _EffectedArea = newViewport;
-            _Output = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, newViewport.Width, newViewport.Height, 1, XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferFormat);
+            _Output = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, newViewport.Width, newViewport.Height, false, XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
             _ResultTexture = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, newViewport.Width, newViewport.Height);
         }
 
@@ -107,7 +107,7 @@ namespace XnInSightFramework {
             _EffectedArea.Width = (int)((float)_EffectedArea.Width / targetWidth * newTargetWidth);
             _EffectedArea.Height = (int)((float)_EffectedArea.Height / targetHeight * newTargetHeight);
 
-            _Output = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, 1, device.PresentationParameters.BackBufferFormat);
+            _Output = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             _ResultTexture = new Texture2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight);
         }
 
@@ -127,5 +127,14 @@ namespace XnInSightFramework {
         public Texture2D ResultTexture {
             get { return _ResultTexture; }
         }
+
+        /// <summary>
+        /// The target resolution the ResultTexture is big
+        /// </summary>
+        public Viewport EffectedArea { get { return _EffectedArea; } set { _EffectedArea = value; } }
+        /// <summary>
+        /// The inputTexture that will be blurred
+        /// </summary>
+        public Texture2D[] InputTextures { get { return _InputTextures; } set { _InputTextures = value; } }
     }
 }

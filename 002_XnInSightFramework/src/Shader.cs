@@ -30,14 +30,17 @@ namespace XnInSightFramework
     private Effect _standard;
     
     /// <summary>
-    /// the renderState DepthBufferWriteEnable gets saved in this boolean before the depthpass and gets restored afterwards.
+    /// The depth state gets saved here before the depthpass and gets restored afterwards.
     /// </summary>
-    private bool _safedDepthBufferWriteEnable;
+    private DepthStencilState _safedDepthStencilState;
 
     /// <summary>
-    /// The renderstate eanbled gets saved in this boolean before the depthpass and gets restored afterwards.
+    /// Camera values shared by every shader: XNA 3.1 shared them through one effect pool, so
+    /// whichever shader a camera set them on, each shader takes them over before it draws.
     /// </summary>
-    private bool _safedDepthBufferEnable;
+    private static Matrix _sharedView = Matrix.Identity;
+    private static Matrix _sharedProjection = Matrix.Identity;
+    private static Vector3 _sharedCameraPosition;
 
     #region abstract members
     /// <summary>
@@ -116,16 +119,12 @@ namespace XnInSightFramework
 
      device = XnInSightGame.GetInstance().GraphicsDevice;
     
-    // Both depth states are saved before they are forced on, so EndDepthPass can restore them.
-    // AlphaBlendEnable is not saved and stays false afterwards.
-    _safedDepthBufferWriteEnable = device.RenderState.DepthBufferWriteEnable;
-    _safedDepthBufferEnable = device.RenderState.DepthBufferEnable;
-    device.RenderState.DepthBufferWriteEnable = true;
-    device.RenderState.DepthBufferEnable = true;
-    device.RenderState.AlphaBlendEnable = false;
+    // The depth state is saved before it is forced on, so EndDepthPass can restore it.
+    // Blending is not saved and stays off afterwards.
+    _safedDepthStencilState = device.DepthStencilState;
+    device.DepthStencilState = DepthStencilState.Default;
+    device.BlendState = BlendState.Opaque;
     _standard.CurrentTechnique = _standard.Techniques["Depth"];
-    // This Begin pairs with the End in EndDepthPass. Per-part passes run in between.
-    _standard.Begin();
 
     }
 
@@ -136,11 +135,9 @@ namespace XnInSightFramework
     /// </summary>
     public virtual void DrawModelMeshPartDepthPass(ModelMesh mesh, ModelMeshPart part)
     {
-      // Each part draw is wrapped in its own pass Begin/End within the effect Begin started in
-      // BeginnDepthPass.
-      _standard.CurrentTechnique.Passes["One"].Begin();
+      // Each part draw applies the pass with the values set for this part.
+      _standard.CurrentTechnique.Passes["One"].Apply();
       this.DrawHelper(mesh, part);
-      _standard.CurrentTechnique.Passes["One"].End();
     }
     /// <summary>
     /// Ends the depth pass.
@@ -148,11 +145,8 @@ namespace XnInSightFramework
     public virtual void EndDepthPass()
     {
      
-      // The effect is ended before the saved depth states are restored.
-      _standard.End();
       GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-      device.RenderState.DepthBufferWriteEnable = _safedDepthBufferWriteEnable;
-      device.RenderState.DepthBufferEnable = _safedDepthBufferEnable;
+      device.DepthStencilState = _safedDepthStencilState;
 
     }
 
@@ -164,16 +158,15 @@ namespace XnInSightFramework
     /// <param name="part">Part of the mesh to render</param>
     protected void DrawHelper(ModelMesh mesh, ModelMeshPart part)
     {
-      // The vertex declaration of the first mesh part is used for every part of the mesh.
-      device.VertexDeclaration = mesh.MeshParts[0].VertexDeclaration;
-      device.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
-      device.Indices = mesh.IndexBuffer;
+      // The part's vertex buffer carries its declaration.
+      device.SetVertexBuffer(part.VertexBuffer);
+      device.Indices = part.IndexBuffer;
 
-        // BaseVertex is added to every index read. Minimum vertex index 0 and NumVertices give the
-        // referenced vertex range.
+        // VertexOffset is added to every index read. Minimum vertex index 0 and NumVertices give
+        // the referenced vertex range.
         device.DrawIndexedPrimitives(
         PrimitiveType.TriangleList,
-        part.BaseVertex, 0, part.NumVertices,
+        part.VertexOffset, 0, part.NumVertices,
         part.StartIndex,
         part.PrimitiveCount
         );
@@ -199,6 +192,11 @@ namespace XnInSightFramework
         Matrix invWorld = Matrix.Invert(value);
         _effect.Parameters["matInvWorld"].SetValue(invWorld);
         _standard.Parameters["matInvWorld"].SetValue(invWorld);
+
+        // Every draw sets the world first, so the shared camera values are taken over here.
+        ViewMatrix = _sharedView;
+        ProjectionMatrix = _sharedProjection;
+        CameraPosition = _sharedCameraPosition;
       }
     }
     /// <summary>
@@ -209,6 +207,7 @@ namespace XnInSightFramework
       get { return _effect.Parameters["matView"].GetValueMatrix(); }
       set 
       { 
+        _sharedView = value;
         _effect.Parameters["matView"].SetValue(value); 
         _standard.Parameters["matView"].SetValue(value);
       }
@@ -221,6 +220,7 @@ namespace XnInSightFramework
       get { return _effect.Parameters["matProjection"].GetValueMatrix(); }
       set 
       { 
+        _sharedProjection = value;
         _effect.Parameters["matProjection"].SetValue(value); 
         _standard.Parameters["matProjection"].SetValue(value);
       }
@@ -234,6 +234,7 @@ namespace XnInSightFramework
       get { return _effect.Parameters["cameraPosition"].GetValueVector3(); }
       set 
       { 
+        _sharedCameraPosition = value;
         _effect.Parameters["cameraPosition"].SetValue(value); 
         _standard.Parameters["cameraPosition"].SetValue(value);
       }
@@ -255,6 +256,9 @@ namespace XnInSightFramework
     {
       get { return _standard; }
     }
+
+    public static Matrix SharedViewMatrix { get { return _sharedView; } }
+    public static Matrix SharedProjectionMatrix { get { return _sharedProjection; } }
     #endregion 
   }
 }

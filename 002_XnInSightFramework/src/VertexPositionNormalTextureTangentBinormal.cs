@@ -32,11 +32,11 @@ namespace XnInSightFramework {
 		/// </summary>
 		public static readonly VertexElement[] VertexElements = new VertexElement[]
 		{
-			new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-			new VertexElement(0, sizeof(float) * 3, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0),
-			new VertexElement(0, sizeof(float) * (3 + 3), VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
-			new VertexElement(0, sizeof(float) * (3 + 3 + 2), VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Tangent, 0),
-			new VertexElement(0, sizeof(float) * (3 + 3 + 2 + 3), VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Binormal, 0),
+			new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+			new VertexElement(sizeof(float) * 3, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+			new VertexElement(sizeof(float) * (3 + 3), VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0),
+			new VertexElement(sizeof(float) * (3 + 3 + 2), VertexElementFormat.Vector3, VertexElementUsage.Tangent, 0),
+			new VertexElement(sizeof(float) * (3 + 3 + 2 + 3), VertexElementFormat.Vector3, VertexElementUsage.Binormal, 0),
 		};
 	}
 }

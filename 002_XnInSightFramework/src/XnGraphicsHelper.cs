@@ -131,8 +131,8 @@ namespace XnInSightFramework
             Vector2 SnippedPos = new Vector2(SnippedX * OneOverSourceSize.X, SnippedY * OneOverSourceSize.Y);
             Vector2 SnippedSize = new Vector2(SnippedWidth * OneOverSourceSize.X, SnippedHeight * OneOverSourceSize.Y);
 
-            Vector2 OneOverTargetSize = new Vector2( 1f /  XnInSightGame.GetInstance().GraphicsDevice.GetRenderTarget(0).Width, 
-                1f / XnInSightGame.GetInstance().GraphicsDevice.GetRenderTarget(0).Height);
+            Vector2 OneOverTargetSize = new Vector2( 1f /  CurrentTarget().Width, 
+                1f / CurrentTarget().Height);
             Vector2 QuadPos = new Vector2(QuadX * OneOverTargetSize.X, QuadY * OneOverTargetSize.Y);
             Vector2 QuadSize = new Vector2(QuadWidth * OneOverTargetSize.X, QuadHeight * OneOverTargetSize.Y);
 
@@ -233,6 +233,14 @@ namespace XnInSightFramework
         #endregion
 
         /// <summary>
+        /// The render target bound at slot 0.
+        /// </summary>
+        private static RenderTarget2D CurrentTarget()
+        {
+            return (RenderTarget2D)XnInSightGame.GetInstance().GraphicsDevice.GetRenderTargets()[0].RenderTarget;
+        }
+
+        /// <summary>
         /// Changes the caller's array in place: the half-pixel offset is added to its positions.
         /// </summary>
         private static void Draw(ref VertexPositionTexture[] vertices, Effect EffectToUse, EffectPass PassToUse)
@@ -245,15 +253,15 @@ namespace XnInSightFramework
             float backbufferWidth,backbufferHeight;
             // With no render target bound, the quad is being drawn to the back buffer, so the
             // offset uses its size.
-            if (XnInSightGame.GetInstance().GraphicsDevice.GetRenderTarget(0) == null)
+            if (XnInSightGame.GetInstance().GraphicsDevice.GetRenderTargets().Length == 0)
             {
                 backbufferWidth   = XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth;
                 backbufferHeight  = XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight;
             }
             else
             {
-                backbufferWidth = XnInSightGame.GetInstance().GraphicsDevice.GetRenderTarget(0).Width;
-                backbufferHeight = XnInSightGame.GetInstance().GraphicsDevice.GetRenderTarget(0).Height;
+                backbufferWidth = CurrentTarget().Width;
+                backbufferHeight = CurrentTarget().Height;
             }
                 // One pixel spans 2/width clip units, so 1/width is half a pixel. Example: 800
                 // pixels wide gives 0.00125. Shifting left and up by this much lines Direct3D 9
@@ -279,43 +287,27 @@ namespace XnInSightFramework
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
             
             //save states
-            VertexDeclaration declaration = device.VertexDeclaration;
-
-            // The caller's declaration was saved above and is put back after drawing.
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionTexture.VertexElements);
-
             // The quad must not overwrite the depth buffer. Depth testing itself is left as the
             // caller set it.
-            bool zoldDepth = device.RenderState.DepthBufferWriteEnable;
-            device.RenderState.DepthBufferWriteEnable = false;
+            DepthStencilState zoldDepth = device.DepthStencilState;
+            device.DepthStencilState = new DepthStencilState() { DepthBufferEnable = zoldDepth.DepthBufferEnable, DepthBufferFunction = zoldDepth.DepthBufferFunction, DepthBufferWriteEnable = false };
 
             // Blending is off so the quad replaces the target's pixels.
-            bool alphablendoldDepth = device.RenderState.AlphaBlendEnable;
-            device.RenderState.AlphaBlendEnable = false;
-            
-            // Effect Begin must wrap the pass Begin/End, and the End calls mirror this order.
-            EffectToUse.Begin();
+            BlendState alphablendoldDepth = device.BlendState;
+            device.BlendState = BlendState.Opaque;
 
             // Only one pass is drawn. Multi-pass techniques need one call per pass, each with its
             // own PassToUse.
             if (PassToUse == null)
-                EffectToUse.CurrentTechnique.Passes[0].Begin();
+                EffectToUse.CurrentTechnique.Passes[0].Apply();
             else
-                PassToUse.Begin();
+                PassToUse.Apply();
 
             device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, 0, vertices.Length, indices, 0, 2);
 
-            if (PassToUse == null)
-                EffectToUse.CurrentTechnique.Passes[0].End();
-            else
-                PassToUse.End();
-
-            EffectToUse.End();
-
             //restore saved states
-            device.VertexDeclaration = declaration;
-            device.RenderState.DepthBufferWriteEnable = zoldDepth;
-            device.RenderState.AlphaBlendEnable = alphablendoldDepth;
+            device.DepthStencilState = zoldDepth;
+            device.BlendState = alphablendoldDepth;
 
         }
     }

@@ -260,9 +260,9 @@ namespace XnInSightFramework
                 return false;
 
             //Falls entweder mesh, mesh part oder triangle correctness gewählt wurde, versuche genaue Collision zu finden.
-            if (correctness != TestCorrectness.Box)
+            if (correctness != TestCorrectness.ModelBox)
             {
-                // Any level other than Box returns true on the first overlapping pair of part
+                // Any level other than ModelBox returns true on the first overlapping pair of part
                 // boxes.
                 foreach (List<BoundingBox> boundingBoxList in BoundingBoxesMeshes)
                 {
@@ -431,7 +431,7 @@ namespace XnInSightFramework
             pickingValues.BoundingVolume = this;
 
             //Minimale aber ungenaueste Präzision erreicht. Liefere Ergebnis dieser Prüfung.
-            if (pickingValues.Correctness == TestCorrectness.Box)
+            if (pickingValues.Correctness == TestCorrectness.ModelBox)
             {
                 pickingValues.Distance = hit.Value;
                 // Distance is measured in units of Direction's length. With Direction (0,0,2) and

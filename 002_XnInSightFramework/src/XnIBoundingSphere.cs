@@ -140,6 +140,11 @@ namespace XnInSightFramework
             return ((AbstractBoundingVolume)otherOne).Intersects((AbstractBoundingVolume)this, correctness);
         }
 
+        public override void Transform(Matrix transformation)
+        {
+            sphere = sphere.Transform(transformation);
+        }
+
         /// <summary>
         /// Gets the surrounding BoundingBox of this boundingsphere.
         /// </summary>

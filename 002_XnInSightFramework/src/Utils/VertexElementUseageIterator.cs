@@ -29,9 +29,9 @@ namespace XnInSightFramework.Utils
             _UseageIndex = UseageIndex;
             // This is the vertex stride in floats, so element offsets are assumed to be multiples
             // of 4 bytes. A 32-byte stride gives 8.
-            _TriangleOffset = (_VertexDeclaration.GetVertexStrideSize(0)/4);
+            _TriangleOffset = (_VertexDeclaration.VertexStride/4);
             // The whole buffer is copied once, and edits reach the GPU only through CommitChanges.
-            _Data = new float[_VertexBuffer.SizeInBytes / 4];
+            _Data = new float[_VertexBuffer.VertexCount * _VertexBuffer.VertexDeclaration.VertexStride / 4];
             _VertexBuffer.GetData<float>(_Data);
 
             // -1 means no element matches this usage and usage index.
