@@ -7,7 +7,7 @@ namespace XnInSightFramework.Tests
     /// Collision rules feed the physics manager's symmetric intersection map; bounding-volume trees
     /// and lists find the overlapping volumes.
     /// </summary>
-    public class CollisionTests
+    public class CollisionTests : GameTest
     {
         static XnIBoundingBox Box(float x, float size)
         {

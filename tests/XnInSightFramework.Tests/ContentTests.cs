@@ -4,7 +4,7 @@ using Xunit;
 
 namespace XnInSightFramework.Tests
 {
-    public class ContentTests
+    public class ContentTests : GameTest
     {
         [Fact]
         public void EveryEmbeddedAssetLoads()

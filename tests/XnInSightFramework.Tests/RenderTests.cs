@@ -4,7 +4,7 @@ using Xunit;
 
 namespace XnInSightFramework.Tests
 {
-    public class RenderTests
+    public class RenderTests : GameTest
     {
         [Fact]
         public void PhongShadedModelAppearsWhereItStands()
