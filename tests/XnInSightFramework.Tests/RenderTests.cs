@@ -19,5 +19,89 @@ namespace XnInSightFramework.Tests
             Assert.True(centre.R > 100 && centre.R > centre.G, "sphere colour at the centre: " + centre);
             Assert.Equal(Color.Black, Scene.Pixel(pixels, 5, 5));
         }
+    
+        static Texture2D Image(int size, System.Func<int, int, Color> color)
+        {
+            Texture2D texture = new Texture2D(GameFixture.Game.GraphicsDevice, size, size);
+            Color[] data = new Color[size * size];
+            for (int y = 0; y < size; y++)
+                for (int x = 0; x < size; x++)
+                    data[y * size + x] = color(x, y);
+            texture.SetData(data);
+            return texture;
+        }
+
+        static Color[] Result(Posteffect effect, Texture2D input)
+        {
+            effect.SetInputTexture(0, input);
+            effect.EffectedArea = new Viewport(0, 0, input.Width, input.Height);
+            effect.CalculatePosteffectResult();
+            Color[] pixels = new Color[effect.ResultTexture.Width * effect.ResultTexture.Height];
+            effect.ResultTexture.GetData(pixels);
+            return pixels;
+        }
+
+        [Fact]
+        public void ScreenQuadCopiesItsTexture()
+        {
+            Texture2D input = Image(64, (x, y) => x < 32 ? Color.Red : Color.Blue);
+            RenderTarget2D target = new RenderTarget2D(GameFixture.Game.GraphicsDevice, 64, 64);
+            GameFixture.Game.GraphicsDevice.SetRenderTarget(target);
+            Effect quad = GameFixture.Game.EmbeddedContent.Load<Effect>("DrawScreenQuad");
+            quad.Parameters["InputTexture"].SetValue(input);
+            XnGraphicsHelper.DrawFullScreenQuad(quad);
+            GameFixture.Game.GraphicsDevice.SetRenderTarget(null);
+            Color[] pixels = new Color[64 * 64];
+            target.GetData(pixels);
+            Assert.Equal(Color.Red, pixels[32 * 64 + 10]);
+            Assert.Equal(Color.Blue, pixels[32 * 64 + 50]);
+        }
+
+        [Fact]
+        public void BlackWhiteTurnsColoursGrey()
+        {
+            Color[] pixels = Result(new BlackWhite(), Image(64, (x, y) => new Color(200, 40, 10)));
+            Color c = pixels[32 * 64 + 32];
+            Assert.True(c.R == c.G && c.G == c.B && c.R > 50 && c.R < 120, c.ToString());
+        }
+
+        [Fact]
+        public void GaussianBlurSpreadsABrightDot()
+        {
+            int w = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            int h = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferHeight;
+            GaussianBlur blur = new GaussianBlur(new Viewport(0, 0, w, h));
+            Texture2D input = new Texture2D(GameFixture.Game.GraphicsDevice, w, h);
+            Color[] data = new Color[w * h];
+            for (int y = h / 2 - 4; y < h / 2 + 4; y++) for (int x = w / 2 - 4; x < w / 2 + 4; x++) data[y * w + x] = Color.White;
+            input.SetData(data);
+            blur.SetInputTexture(0, input);
+            blur.CalculatePosteffectResult();
+            Color[] pixels = new Color[w * h];
+            blur.ResultTexture.GetData(pixels);
+            Assert.True(pixels[(h / 2) * w + w / 2 + 9].R > 5, "no spread to the side");
+            Assert.True(pixels[(h / 2 + 9) * w + w / 2].R > 5, "no spread downward");
+            Assert.True(pixels[(h / 2) * w + w / 2].R < 255);
+            Assert.Equal(0, pixels[10 * w + 10].R);
+        }
+
+        [Fact]
+        public void BloomBrightensAroundBrightPixels()
+        {
+            int w = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            int h = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferHeight;
+            Bloom bloom = new Bloom(new Viewport(0, 0, w, h));
+            Texture2D input = new Texture2D(GameFixture.Game.GraphicsDevice, w, h);
+            Color[] data = new Color[w * h];
+            for (int i = 0; i < data.Length; i++) data[i] = new Color(20, 20, 20);
+            for (int y = h / 2 - 4; y < h / 2 + 4; y++) for (int x = w / 2 - 4; x < w / 2 + 4; x++) data[y * w + x] = Color.White;
+            input.SetData(data);
+            bloom.SetInputTexture(0, input);
+            bloom.CalculatePosteffectResult();
+            Color[] pixels = new Color[w * h];
+            bloom.ResultTexture.GetData(pixels);
+            Assert.True(pixels[(h / 2) * w + w / 2 + 12].R > 20, "no glow beside the bright square");
+            Assert.Equal(20, pixels[10 * w + 10].R);
+        }
     }
 }
