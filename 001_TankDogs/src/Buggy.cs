@@ -160,7 +160,7 @@ namespace TankDogs
             if (((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel != null)
             {
                 ((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel.CalculatePlayerPositioning(Position,
-                    WorldUpSafe, newLocation, ref dummyNormal, ref newLocationWorldUp, Player.CollisionRadius, this.tank.BoundingVolume.TopLevelBox, Player.CollisionHeightOffset);
+                    WorldUpSafe, newLocation, out dummyNormal, out newLocationWorldUp, Player.CollisionRadius, this.tank.BoundingVolume.TopLevelBox, Player.CollisionHeightOffset);
 
                 Vector3 orfBack = WorldMatrix.Forward;
                 // Sets Y so the forward vector is perpendicular to the previous ground normal,

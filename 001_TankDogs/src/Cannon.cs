@@ -39,7 +39,7 @@ namespace TankDogs
                 new Vector4(0.05f, 0.05f, 0.05f, 1f),
                 ContentManagerToLoadIn.Load<Texture2D>(@"Textures\TankDogs\Weapons\Cannon"),
                 ContentManagerToLoadIn.Load<Texture2D>(@"Textures\TankDogs\Weapons\Cannon_specular"),
-                 20);
+                 20, null, null);
             this.Position = this._tank.Owner.PlayerPosition ;
             base.LoadContent(ContentManagerToLoadIn);
 

@@ -4,9 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using XnInSightFramework;
 
 namespace TankDogs
@@ -133,7 +131,7 @@ namespace TankDogs
             leftChainMorphValue = 0.0f;
             rightChainMorphValue = 0.0f;
 
-            Material = new Material(new Vector4(0.05f, 0.05f, 0.05f, 1.0f), ContentManagerToLoadIn.Load<Texture2D>("Textures\\TankDogs\\Chassis\\Chains"), ContentManagerToLoadIn.Load<Texture2D>("Textures\\TankDogs\\Chassis\\Chains_specular"), 20.0f);
+            Material = new Material(new Vector4(0.05f, 0.05f, 0.05f, 1.0f), ContentManagerToLoadIn.Load<Texture2D>("Textures\\TankDogs\\Chassis\\Chains"), ContentManagerToLoadIn.Load<Texture2D>("Textures\\TankDogs\\Chassis\\Chains_specular"), 20.0f, null, null);
 
             Position = tank.Owner.PlayerPosition;
 
@@ -227,7 +225,7 @@ namespace TankDogs
             if (((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel != null)
             {
                 ((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel.CalculatePlayerPositioning(Position, WorldUpSafe, proposedPosition,
-                     ref adaptedPosition, ref adaptedWorldUp, Player.CollisionRadius, tank.BoundingVolume.TopLevelBox, Player.CollisionHeightOffset);
+                     out adaptedPosition, out adaptedWorldUp, Player.CollisionRadius, tank.BoundingVolume.TopLevelBox, Player.CollisionHeightOffset);
 
                 Vector3 f = WorldMatrix.Forward;
                 // Picks Y so that f is perpendicular to the previous up vector, tilting the

@@ -189,8 +189,8 @@ namespace TankDogs
                 string playerNumber = "";
                 // Picks the header image name; a player with none of these input types keeps the
                 // empty name passed to the load.
-                if (ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.Gamepad
-                    || ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.Gamepad360)
+                if (ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.GamePad
+                    || ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.GamePad)
                 {
                     if (i == 0)
                         playerNumber = "PlayerOne";
@@ -202,7 +202,7 @@ namespace TankDogs
                         playerNumber = "PlayerFour";
                 }
 
-                if (ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.Keyboard)
+                if (ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.KeysAndMouse)
                     playerNumber = "Keyboard";
 
                 GameMenuPointGraphic imagePlayer = new GameMenuPointGraphic(_PlayerMenus[i],

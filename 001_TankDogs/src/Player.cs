@@ -60,7 +60,7 @@ namespace TankDogs
             _inGameChaseCam = new ChaseCamera(playerScreen, 45.0F, 50.0F, 3000.0F, _tank.Chassis);
             _inGameChaseCam.PositionOffset = _CamStdOffset;
             _inGameChaseCam.Position = this._playerPosition;
-            _cursor = new Cursor((XnInSightGame.GetInstance().EmbeddedContent).Load<Texture2D>("cursor_cross"), _inGameChaseCam, Color.White);
+            _cursor = new Cursor((XnInSightGame.GetInstance().EmbeddedContent).Load<Texture2D>("cursor_cross"), _inGameChaseCam, Color.White, Vector2.Zero);
             _cursor.ColorPicked = Color.White;
             _playerControls.onLeftTrigger += new ControlUnit.onLeftTriggerHandler(Sniff);
             _playerControls.onRightThumbStick += new ControlUnit.onRightThumbStickHandler(Aim);
@@ -217,7 +217,7 @@ namespace TankDogs
             if (!this.aimingTestetThisUpdatePass)
             {
                 this.aimingTestetThisUpdatePass = true;
-                if (((ControlUnit)sender).InputType == ControlUnit.ControlType.THUMBSTICK)
+                if (((ControlUnit)sender).InputType == ControlUnit.ControlType.GamePad)
                 {
                     // Maps stick range -1..1 to 0..Width; Y is flipped because stick up is
                     // positive while screen Y grows downward. For example X=0.5 on a 640 wide
@@ -226,7 +226,7 @@ namespace TankDogs
                     float cursorScreenPositionY = this._playerScreen.Height * 0.5f * (1 - ie.range.Y);
                     this._cursor.ViewportPosition = new Vector2(cursorScreenPositionX, cursorScreenPositionY);
                 }
-                else if (((ControlUnit)sender).InputType == ControlUnit.ControlType.MOUSE)
+                else if (((ControlUnit)sender).InputType == ControlUnit.ControlType.KeysAndMouse)
                 {
                     MouseState ms = Mouse.GetState();
                     // The mouse is only taken while strictly inside this player's viewport, so
@@ -237,7 +237,7 @@ namespace TankDogs
                     }
                 }
 
-                this.TargetFocus = RayCasting.Pick(PhysicManagement.GetInstance().PickableObjects, this._inGameChaseCam, this._cursor, TestCorrectness.TRIANGLE_PERFECT_TEST);
+                this.TargetFocus = RayCasting.Pick(PhysicManagement.GetInstance().PickableObjects, this._inGameChaseCam, this._cursor, TestCorrectness.Triangle);
                 // Cleared each pass so a stale pick doesn't persist once the cursor leaves a tank.
                 this._pickedPlayer = null;
                 if (this.TargetFocus != null)

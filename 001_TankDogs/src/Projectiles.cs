@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using XnInSightFramework;
@@ -100,7 +99,7 @@ namespace TankDogs
 
                         foreach (ModelMeshPart mp in m.MeshParts)
                         {
-                            ForwardRenderer.GetInstance().DrawModelMeshPartColorPass(m, mp, Position);
+                            ForwardRenderer.GetInstance().DrawModelMeshPartColorPass(m, mp, Position, _radius);
                         }
                     }
 
@@ -141,7 +140,7 @@ namespace TankDogs
                 RayCastResult r = new RayCastResult();
                 r.TestRay = new Ray(_positions[i], _directions[i]);
                 r.TriangleFrontFaceOnly = false;
-                r.Correctness = TestCorrectness.Correct;
+                r.Correctness = TestCorrectness.Triangle;
 
                 // A ray from the projectile along its heading has to hit the other volume within
                 // three radii for a real hit; touching the bounding spheres alone is not enough.

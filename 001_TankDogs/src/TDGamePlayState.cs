@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 
 namespace TankDogs
 {
@@ -60,7 +59,7 @@ namespace TankDogs
             InputSystem.getInstance().KeyBoardEvent += delegate(object s, LowInputEventArgs e)
             {
                 if (e.pressedKey == Keys.C && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     // Spectator mode and pause are toggled together, so entering free camera
                     // freezes the match and leaving it resumes play.
@@ -69,36 +68,36 @@ namespace TankDogs
                 }
 
                 if (e.pressedKey == Keys.F && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     XnInSightGame.GetInstance().FullScreenEnable = !XnInSightGame.GetInstance().FullScreenEnable;
 
                 }
 
                 if (e.pressedKey == Keys.F1 && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     XnInSightGame.GetInstance().DebugFlag = !XnInSightGame.GetInstance().DebugFlag;
                }
                 
                 if (e.pressedKey == Keys.F2 && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     DebugDraw.DrawBoxes= !DebugDraw.DrawBoxes;
                 }
 
                 if (e.pressedKey == Keys.F3 && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     DebugDraw.DrawRays= !DebugDraw.DrawRays;
                 }
                 if (e.pressedKey == Keys.F4 && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     DebugDraw.DrawTriangles = !DebugDraw.DrawTriangles;
                 }
                 if (e.pressedKey == Keys.P && 
-                    e.state == InputState.PRESSED)
+                    e.state == InputState.Pressed)
                 {
                     _PostprocessingEnable = !_PostprocessingEnable;
                 }
@@ -240,13 +239,13 @@ namespace TankDogs
                 // tank collision tests
                 physics.AddCollisionTestRule(new CollisionTestRule(_CurrentLevel.EntitiesBoundingVolumes,
                     _Players[i].PlayerTank.BoundingVolume,
-                    TestCorrectness.STRICT,
+                    TestCorrectness.Triangle,
                     10f)
                 ); 
                 // projectiles collsion tests
                 physics.AddCollisionTestRule(new CollisionTestRule(_CurrentLevel.EntitiesBoundingVolumes,
                     _Players[i].PlayerTank.Weapon.Projectiles.BoundlingVolume,
-                    TestCorrectness.STRICT,
+                    TestCorrectness.Triangle,
                     20f)
                 );
 
@@ -460,9 +459,7 @@ namespace TankDogs
             }
        
             SpriteBatch sb = XnInSightGame.GetInstance().GlobalSpriteBatch;
-            sb.Begin(SpriteBlendMode.Additive,
-                  SpriteSortMode.Deferred,
-                  SaveStateMode.SaveState);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.Additive);
             
 			sb.DrawString(debugTextFont, "fps: " + fps.ToString()+toPrint,
 			new Vector2(20, XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight-16), Color.White);
@@ -765,7 +762,7 @@ namespace TankDogs
 
         protected void onBack(object sender, InputEventArgs ie)
         {
-            if (ie.state == InputState.PRESSED)
+            if (ie.state == InputState.Pressed)
             {
                 // Back first leaves spectator mode and resumes play; only when not spectating does
                 // it open the menu for the control unit that pressed it.

@@ -45,52 +45,52 @@ namespace TankDogs
             // name in LoadContent are skipped too, because they are guarded by the same flag.
             if (showlevelobjects)
             {
-                base.Entities.addEntity("Bridge", new LevelComponent(@"Models\Levels\Bridge", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("BridgeWay", new LevelComponent(@"Models\Levels\BridgeWay", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Wall", new LevelComponent(@"Models\Levels\Wall", TestCorrectness.DONTCARE));
+                base.Entities.addEntity("Bridge", new LevelComponent(@"Models\Levels\Bridge", TestCorrectness.ModelBox));
+                base.Entities.addEntity("BridgeWay", new LevelComponent(@"Models\Levels\BridgeWay", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Wall", new LevelComponent(@"Models\Levels\Wall", TestCorrectness.ModelBox));
 
-                base.Entities.addEntity("DogHouse", new LevelComponent(@"Models\Levels\DogHouse", TestCorrectness.DONTCARE));
+                base.Entities.addEntity("DogHouse", new LevelComponent(@"Models\Levels\DogHouse", TestCorrectness.ModelBox));
 
-                base.Entities.addEntity("Plant_01_01", new LevelComponent(@"Models\Levels\Plants\Plant_01_01", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_02", new LevelComponent(@"Models\Levels\Plants\Plant_01_02", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_03", new LevelComponent(@"Models\Levels\Plants\Plant_01_03", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_04", new LevelComponent(@"Models\Levels\Plants\Plant_01_04", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_05", new LevelComponent(@"Models\Levels\Plants\Plant_01_05", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_06", new LevelComponent(@"Models\Levels\Plants\Plant_01_06", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_07", new LevelComponent(@"Models\Levels\Plants\Plant_01_07", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_08", new LevelComponent(@"Models\Levels\Plants\Plant_01_08", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_09", new LevelComponent(@"Models\Levels\Plants\Plant_01_09", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_10", new LevelComponent(@"Models\Levels\Plants\Plant_01_10", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_11", new LevelComponent(@"Models\Levels\Plants\Plant_01_11", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_01_12", new LevelComponent(@"Models\Levels\Plants\Plant_01_12", TestCorrectness.DONTCARE));
+                base.Entities.addEntity("Plant_01_01", new LevelComponent(@"Models\Levels\Plants\Plant_01_01", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_02", new LevelComponent(@"Models\Levels\Plants\Plant_01_02", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_03", new LevelComponent(@"Models\Levels\Plants\Plant_01_03", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_04", new LevelComponent(@"Models\Levels\Plants\Plant_01_04", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_05", new LevelComponent(@"Models\Levels\Plants\Plant_01_05", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_06", new LevelComponent(@"Models\Levels\Plants\Plant_01_06", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_07", new LevelComponent(@"Models\Levels\Plants\Plant_01_07", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_08", new LevelComponent(@"Models\Levels\Plants\Plant_01_08", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_09", new LevelComponent(@"Models\Levels\Plants\Plant_01_09", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_10", new LevelComponent(@"Models\Levels\Plants\Plant_01_10", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_11", new LevelComponent(@"Models\Levels\Plants\Plant_01_11", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_01_12", new LevelComponent(@"Models\Levels\Plants\Plant_01_12", TestCorrectness.ModelBox));
 
-                base.Entities.addEntity("Plant_02_01", new LevelComponent(@"Models\Levels\Plants\Plant_02_01", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_02_02", new LevelComponent(@"Models\Levels\Plants\Plant_02_02", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_02_03", new LevelComponent(@"Models\Levels\Plants\Plant_02_03", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_02_04", new LevelComponent(@"Models\Levels\Plants\Plant_02_04", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_02_05", new LevelComponent(@"Models\Levels\Plants\Plant_02_05", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Plant_02_06", new LevelComponent(@"Models\Levels\Plants\Plant_02_06", TestCorrectness.DONTCARE));
+                base.Entities.addEntity("Plant_02_01", new LevelComponent(@"Models\Levels\Plants\Plant_02_01", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_02_02", new LevelComponent(@"Models\Levels\Plants\Plant_02_02", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_02_03", new LevelComponent(@"Models\Levels\Plants\Plant_02_03", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_02_04", new LevelComponent(@"Models\Levels\Plants\Plant_02_04", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_02_05", new LevelComponent(@"Models\Levels\Plants\Plant_02_05", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Plant_02_06", new LevelComponent(@"Models\Levels\Plants\Plant_02_06", TestCorrectness.ModelBox));
 
-                base.Entities.addEntity("Fence_01", new LevelComponent(@"Models\Levels\Fences\Fence_01", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_02", new LevelComponent(@"Models\Levels\Fences\Fence_02", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_03", new LevelComponent(@"Models\Levels\Fences\Fence_03", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_04", new LevelComponent(@"Models\Levels\Fences\Fence_04", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_05", new LevelComponent(@"Models\Levels\Fences\Fence_05", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_06", new LevelComponent(@"Models\Levels\Fences\Fence_06", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_07", new LevelComponent(@"Models\Levels\Fences\Fence_07", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Fence_08", new LevelComponent(@"Models\Levels\Fences\Fence_08", TestCorrectness.DONTCARE));
+                base.Entities.addEntity("Fence_01", new LevelComponent(@"Models\Levels\Fences\Fence_01", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_02", new LevelComponent(@"Models\Levels\Fences\Fence_02", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_03", new LevelComponent(@"Models\Levels\Fences\Fence_03", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_04", new LevelComponent(@"Models\Levels\Fences\Fence_04", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_05", new LevelComponent(@"Models\Levels\Fences\Fence_05", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_06", new LevelComponent(@"Models\Levels\Fences\Fence_06", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_07", new LevelComponent(@"Models\Levels\Fences\Fence_07", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Fence_08", new LevelComponent(@"Models\Levels\Fences\Fence_08", TestCorrectness.ModelBox));
 
-                base.Entities.addEntity("Stones_01", new LevelComponent(@"Models\Levels\Stones\Stones_01", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_02", new LevelComponent(@"Models\Levels\Stones\Stones_02", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_03", new LevelComponent(@"Models\Levels\Stones\Stones_03", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_04", new LevelComponent(@"Models\Levels\Stones\Stones_04", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_05", new LevelComponent(@"Models\Levels\Stones\Stones_05", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_06", new LevelComponent(@"Models\Levels\Stones\Stones_06", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_07", new LevelComponent(@"Models\Levels\Stones\Stones_07", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_08", new LevelComponent(@"Models\Levels\Stones\Stones_08", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_09", new LevelComponent(@"Models\Levels\Stones\Stones_09", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_10", new LevelComponent(@"Models\Levels\Stones\Stones_10", TestCorrectness.DONTCARE));
-                base.Entities.addEntity("Stones_11", new LevelComponent(@"Models\Levels\Stones\Stones_11", TestCorrectness.DONTCARE));
+                base.Entities.addEntity("Stones_01", new LevelComponent(@"Models\Levels\Stones\Stones_01", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_02", new LevelComponent(@"Models\Levels\Stones\Stones_02", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_03", new LevelComponent(@"Models\Levels\Stones\Stones_03", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_04", new LevelComponent(@"Models\Levels\Stones\Stones_04", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_05", new LevelComponent(@"Models\Levels\Stones\Stones_05", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_06", new LevelComponent(@"Models\Levels\Stones\Stones_06", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_07", new LevelComponent(@"Models\Levels\Stones\Stones_07", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_08", new LevelComponent(@"Models\Levels\Stones\Stones_08", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_09", new LevelComponent(@"Models\Levels\Stones\Stones_09", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_10", new LevelComponent(@"Models\Levels\Stones\Stones_10", TestCorrectness.ModelBox));
+                base.Entities.addEntity("Stones_11", new LevelComponent(@"Models\Levels\Stones\Stones_11", TestCorrectness.ModelBox));
             }
             // The terrain is registered whether or not the flag is set. It is a Terrain rather
             // than a LevelComponent, so LoadContent leaves it out of the collision-test list while
@@ -99,7 +99,7 @@ namespace TankDogs
 
             // Ground elements load their own model paths, separately from the entities above. The
             // bridge walkway therefore counts as ground as well as being a level component.
-            base.AddGroundElement("Ground", @"Models\Levels\LandScape");
+            base.AddGroundElement("Ground", @"Models\Levels\Landscape");
             base.AddGroundElement("Bridge", @"Models\Levels\BridgeWay");
 
             // Each spawn point is a position followed by a second vector that is the same for all

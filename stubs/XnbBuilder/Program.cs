@@ -146,8 +146,9 @@ static unsafe class Glyphs
 static class Textures
 {
     /// <summary>
-    /// texture NAME W H R G B A [radial | label]: a plain colour with a darker border; "radial"
-    /// fades the alpha towards the edge (particles), "label" writes the last part of the name.
+    /// texture NAME W H R G B A [radial | label | text=T]: a plain colour with a darker border;
+    /// "radial" fades the alpha towards the edge (particles), "label" writes the last part of the
+    /// name without a Selected or Activated suffix, "text=T" writes T.
     /// </summary>
     public static byte[] Build(string[] w)
     {
@@ -168,9 +169,11 @@ static class Textures
                     rgba[i + 3] = (byte)(a * Math.Max(0, 1 - Math.Sqrt(dx * dx + dy * dy)));
                 }
             }
+        if (option.StartsWith("text="))
+            DrawText(rgba, width, height, option.Substring(5), (byte)20);
         if (option == "label")
         {
-            string text = w[1].Replace('\\', '/').Split('/').Last();
+            string text = w[1].Replace('\\', '/').Split('/').Last().Replace("Selected", "").Replace("Activated", "").Replace("Title_", "");
             bool dark = r + g + b > 380;
             DrawText(rgba, width, height, text, dark ? (byte)20 : (byte)245);
         }
