@@ -762,7 +762,9 @@ namespace TankDogs
 
         protected void onBack(object sender, InputEventArgs ie)
         {
-            if (ie.state == InputState.Pressed)
+            // On release, as the menu closes on a released Back: opening on the press let the
+            // release of the same press close it again.
+            if (ie.state == InputState.Released)
             {
                 // Back first leaves spectator mode and resumes play; only when not spectating does
                 // it open the menu for the control unit that pressed it.

@@ -147,7 +147,7 @@ static class Textures
 {
     /// <summary>
     /// texture NAME W H R G B A [radial | label | text=T]: a plain colour with a darker border;
-    /// "radial" fades the alpha towards the edge (particles), "label" writes the last part of the
+    /// "radial" fades towards the edge (particles, cursor), premultiplied, "label" writes the last part of the
     /// name without a Selected or Activated suffix, "text=T" writes T.
     /// </summary>
     public static byte[] Build(string[] w)
@@ -166,7 +166,10 @@ static class Textures
                 if (option == "radial")
                 {
                     float dx = (x + 0.5f) / width * 2 - 1, dy = (y + 0.5f) / height * 2 - 1;
-                    rgba[i + 3] = (byte)(a * Math.Max(0, 1 - Math.Sqrt(dx * dx + dy * dy)));
+                    // Premultiplied, as SpriteBatch blends.
+                    float alpha = (float)Math.Max(0, 1 - Math.Sqrt(dx * dx + dy * dy));
+                    rgba[i + 3] = (byte)(a * alpha);
+                    for (int k = 0; k < 3; k++) rgba[i + k] = (byte)(rgba[i + k] * alpha);
                 }
             }
         if (option.StartsWith("text="))
