@@ -65,20 +65,37 @@ namespace XnInSightFramework.Tests
             Assert.True(c.R == c.G && c.G == c.B && c.R > 50 && c.R < 120, c.ToString());
         }
 
+        /// <summary>
+        /// A back-buffer-sized image with a white 8x8 square in the middle.
+        /// </summary>
+        static Texture2D BrightSquare(Color background, out int w, out int h)
+        {
+            w = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            h = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferHeight;
+            int cx = w / 2, cy = h / 2;
+            Texture2D input = new Texture2D(GameFixture.Game.GraphicsDevice, w, h);
+            Color[] data = new Color[w * h];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = System.Math.Abs(i % w - cx + 0.5f) < 4 && System.Math.Abs(i / w - cy + 0.5f) < 4 ? Color.White : background;
+            input.SetData(data);
+            return input;
+        }
+
+        static Color[] Pixels(Posteffect effect, Texture2D input)
+        {
+            effect.SetInputTexture(0, input);
+            effect.CalculatePosteffectResult();
+            Color[] pixels = new Color[input.Width * input.Height];
+            effect.ResultTexture.GetData(pixels);
+            return pixels;
+        }
+
         [Fact]
         public void GaussianBlurSpreadsABrightDot()
         {
-            int w = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
-            int h = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferHeight;
-            GaussianBlur blur = new GaussianBlur(new Viewport(0, 0, w, h));
-            Texture2D input = new Texture2D(GameFixture.Game.GraphicsDevice, w, h);
-            Color[] data = new Color[w * h];
-            for (int y = h / 2 - 4; y < h / 2 + 4; y++) for (int x = w / 2 - 4; x < w / 2 + 4; x++) data[y * w + x] = Color.White;
-            input.SetData(data);
-            blur.SetInputTexture(0, input);
-            blur.CalculatePosteffectResult();
-            Color[] pixels = new Color[w * h];
-            blur.ResultTexture.GetData(pixels);
+            int w, h;
+            Texture2D input = BrightSquare(Color.Black, out w, out h);
+            Color[] pixels = Pixels(new GaussianBlur(new Viewport(0, 0, w, h)), input);
             Assert.True(pixels[(h / 2) * w + w / 2 + 9].R > 5, "no spread to the side");
             Assert.True(pixels[(h / 2 + 9) * w + w / 2].R > 5, "no spread downward");
             Assert.True(pixels[(h / 2) * w + w / 2].R < 255);
@@ -88,18 +105,9 @@ namespace XnInSightFramework.Tests
         [Fact]
         public void BloomBrightensAroundBrightPixels()
         {
-            int w = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
-            int h = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferHeight;
-            Bloom bloom = new Bloom(new Viewport(0, 0, w, h));
-            Texture2D input = new Texture2D(GameFixture.Game.GraphicsDevice, w, h);
-            Color[] data = new Color[w * h];
-            for (int i = 0; i < data.Length; i++) data[i] = new Color(20, 20, 20);
-            for (int y = h / 2 - 4; y < h / 2 + 4; y++) for (int x = w / 2 - 4; x < w / 2 + 4; x++) data[y * w + x] = Color.White;
-            input.SetData(data);
-            bloom.SetInputTexture(0, input);
-            bloom.CalculatePosteffectResult();
-            Color[] pixels = new Color[w * h];
-            bloom.ResultTexture.GetData(pixels);
+            int w, h;
+            Texture2D input = BrightSquare(new Color(20, 20, 20), out w, out h);
+            Color[] pixels = Pixels(new Bloom(new Viewport(0, 0, w, h)), input);
             Assert.True(pixels[(h / 2) * w + w / 2 + 12].R > 20, "no glow beside the bright square");
             Assert.Equal(20, pixels[10 * w + 10].R);
         }
