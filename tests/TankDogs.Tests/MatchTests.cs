@@ -151,16 +151,63 @@ namespace TankDogs.Tests
             Assert.True(Play.State.Pause);
             Vector3 start = Play.Players[0].PlayerPosition;
             Play.Pad.Axis(Pad.LeftY, -32767);
-            Play.Pad.Axis(Pad.RightTrigger, 32767);
+            Play.Pad.Axis(Pad.RightTrigger, Pad.TriggerPulled);
             Play.Frames(10);
             Play.Pad.Axis(Pad.LeftY, 0);
-            Play.Pad.Axis(Pad.RightTrigger, 0);
+            Play.Pad.Axis(Pad.RightTrigger, Pad.TriggerReleased);
             Play.Frames(1);
             Assert.Equal(start, Play.Players[0].PlayerPosition);
             Assert.DoesNotContain(true, Play.Players[0].PlayerTank.Weapon.Projectiles.ProjectileActives);
 
             Play.Key(Keys.Escape);
             Assert.False(Play.State.Pause);
+        }
+    
+        [Fact]
+        public void I_SniffingBringsTheCameraCloserAndStopsFiring()
+        {
+            Player sniffer = Play.Players[0];
+            Play.Frames(30);
+            float distance = sniffer.RelativeCamDistance;
+            Play.Pad.Axis(Pad.LeftTrigger, Pad.TriggerPulled);
+            Play.Frames(30);
+            Assert.True(sniffer.IsSniffing);
+            Assert.True(sniffer.RelativeCamDistance < distance);
+
+            Play.Pad.Axis(Pad.RightTrigger, Pad.TriggerPulled);
+            Play.Frames(5);
+            Play.Pad.Axis(Pad.RightTrigger, Pad.TriggerReleased);
+            Play.Frames(2);
+            Assert.DoesNotContain(true, sniffer.PlayerTank.Weapon.Projectiles.ProjectileActives);
+            Play.Pad.Axis(Pad.LeftTrigger, Pad.TriggerReleased);
+            Play.Frames(2);
+            Assert.False(sniffer.IsSniffing);
+        }
+
+        [Fact]
+        public void J_SpectatorCameraPausesPlayUntilToggledBack()
+        {
+            Play.Key(Keys.C);
+            Assert.True(Play.State.Pause);
+            Assert.True(ControlManager.getInstance().MouseLock == false);
+            Play.Key(Keys.C);
+            Assert.False(Play.State.Pause);
+        }
+    
+        [Fact]
+        public void K_TheTriggerFiresAShellFromTheCannon()
+        {
+            Projectiles shells = Play.Players[0].PlayerTank.Weapon.Projectiles;
+            Play.Frames(40);
+            Vector3 muzzle = Play.Players[0].PlayerTank.Weapon.FirePosition;
+            Play.Pad.Axis(Pad.RightTrigger, Pad.TriggerPulled);
+            Play.Frames(1);
+            Play.Pad.Axis(Pad.RightTrigger, Pad.TriggerReleased);
+            Play.Frames(1);
+            int fired = Array.IndexOf(shells.ProjectileActives, true);
+            Assert.True(fired >= 0, "no shell in flight");
+            Assert.Equal(1, shells.ProjectileActives.Length - Array.FindAll(shells.ProjectileActives, a => !a).Length);
+            Assert.True(Vector3.Distance(muzzle, shells.ProjectilePositions[fired]) > shells.Speed / 2);
         }
     }
 }

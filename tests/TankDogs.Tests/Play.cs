@@ -55,7 +55,12 @@ namespace TankDogs.Tests
         {
             Desc desc = new Desc { version = 1, type = 1, naxes = 6, nbuttons = 15 };
             joystick = SDL_JoystickOpen(SDL_JoystickAttachVirtualEx(ref desc));
+            // Trigger axes run from -32768 (released) to 32767 (fully pulled).
+            Axis(LeftTrigger, TriggerReleased);
+            Axis(RightTrigger, TriggerReleased);
         }
+
+        public const short TriggerReleased = -32768, TriggerPulled = 32767;
 
         public void Button(int button, bool down) { SDL_JoystickSetVirtualButton(joystick, button, (byte)(down ? 1 : 0)); SDL_JoystickUpdate(); }
         public void Axis(int axis, short value) { SDL_JoystickSetVirtualAxis(joystick, axis, value); SDL_JoystickUpdate(); }
