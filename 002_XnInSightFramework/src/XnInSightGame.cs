@@ -20,6 +20,7 @@ namespace XnInSightFramework
 
         private int _baseWidth = 1280;
         private int _baseHeight = 720;
+        private Point _windowSize = new Point(1280, 720);
 
         /// <summary>
         /// Raised after the back buffer has followed a new window size or a full-screen toggle.
@@ -40,11 +41,11 @@ namespace XnInSightFramework
             {
                 // Applying the new size can report the same size again; only a real change resizes.
                 if (Window.ClientBounds.Width <= 0 || Window.ClientBounds.Height <= 0 ||
-                    (Window.ClientBounds.Width == GraphicsDevice.PresentationParameters.BackBufferWidth &&
-                     Window.ClientBounds.Height == GraphicsDevice.PresentationParameters.BackBufferHeight))
+                    (Window.ClientBounds.Width == _windowSize.X && Window.ClientBounds.Height == _windowSize.Y))
                     return;
-                _graphics.PreferredBackBufferWidth = Window.ClientBounds.Width;
-                _graphics.PreferredBackBufferHeight = Window.ClientBounds.Height;
+                _windowSize = new Point(Window.ClientBounds.Width, Window.ClientBounds.Height);
+                _graphics.PreferredBackBufferWidth = _windowSize.X;
+                _graphics.PreferredBackBufferHeight = _windowSize.Y;
                 _graphics.ApplyChanges();
                 RaiseWindowResize();
             };
