@@ -142,8 +142,6 @@ namespace XnInSightFramework
         {
             if (_count == 0)
                 return;
-            if (_texture == null)
-                LoadContent();
 
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
             Matrix invView = Matrix.Invert(camera.ViewMatrix);

@@ -104,7 +104,7 @@ namespace XnInSightFramework
             // One/One additive blending lets each lighting pass add its lights on top of what is
             // already drawn. DrawModelMeshPartColorPass switches blending off for the ambient pass
             // and back on afterwards.
-            device.BlendState = BlendState.Additive;
+            device.BlendState = AddLight;
 
             // LessEqual rather than Less, so the lighting passes still pass the depth test on the
             // exact depth the ambient pass wrote for the same geometry.
