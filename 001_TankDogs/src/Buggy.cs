@@ -155,8 +155,8 @@ namespace TankDogs
 
             Vector3 newLocation = this.Position + Vector3.Transform(_lastMovement, WorldMatrix);
 
-            Vector3 dummyNormal = new Vector3();
-            Vector3 newLocationWorldUp = new Vector3();
+            Vector3 dummyNormal = newLocation;
+            Vector3 newLocationWorldUp = WorldUpSafe;
             if (((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel != null)
             {
                 ((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel.CalculatePlayerPositioning(Position,
@@ -172,8 +172,7 @@ namespace TankDogs
             }
 
             // dummyNormal holds the resolved new position, so dist is the distance actually
-            // travelled. With no level loaded it stays at zero, which gives a distance from the
-            // origin.
+            // travelled. With no level loaded it stays at the unadjusted new location.
             float dist = (Position - dummyNormal).Length();
             // Wheel turn is distance over 12 in radians; for example, 24 units gives 2 radians.
             float wheelTurnTimes2PI = dist / 12f;

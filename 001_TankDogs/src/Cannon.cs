@@ -71,11 +71,13 @@ namespace TankDogs
                 angle.Y = -0.15f;
             if (angle.Y > 0.60f)
                 angle.Y = 0.60f;
+            // A target straight above or below gives no heading, so the barrel keeps facing
+            // forward; the cross product with Up below would break down otherwise.
+            if (angle.X == 0.0f && angle.Z == 0.0f)
+                angle.Z = -1.0f;
             angle.Normalize();
             Matrix m = Matrix.Identity;
             m.Forward = angle;
-            // The cross product with Up breaks down if the aim points straight up; the 0.60 clamp
-            // keeps it away from that.
             m.Right = Vector3.Normalize(Vector3.Cross(angle, Vector3.Up));
             m.Up = Vector3.Normalize(Vector3.Cross(m.Right, angle));
             this.Bones[this.Model.Meshes["Cannon"].ParentBone.Index] = this.orginalCannonMatrix * m;

@@ -217,11 +217,11 @@ namespace TankDogs
 
             Vector3 proposedPosition = Position + Vector3.Transform(_latestMovement, WorldMatrix);
 
-            Vector3 adaptedPosition = new Vector3();
-            Vector3 adaptedWorldUp = new Vector3();
+            Vector3 adaptedPosition = proposedPosition;
+            Vector3 adaptedWorldUp = WorldUpSafe;
 
-            // Without a loaded level no terrain adjustment runs, and adaptedPosition and
-            // adaptedWorldUp stay zero, so the tank is moved to the origin.
+            // Without a loaded level no terrain adjustment runs, and the tank moves to the
+            // proposed position with its up vector unchanged.
             if (((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel != null)
             {
                 ((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel.CalculatePlayerPositioning(Position, WorldUpSafe, proposedPosition,

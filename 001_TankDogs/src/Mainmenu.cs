@@ -173,8 +173,8 @@ namespace TankDogs
                 _PlayerMenus[i] = new GameMenu();
                 _PlayerMenus[i].Width = (int)(XnInSightGame.GetInstance().BaseWidth * 0.3f);
                 _PlayerMenus[i].Height = (int)(XnInSightGame.GetInstance().BaseHeight * 0.425f);
-                // Backing out of any player menu closes all of them, re-enables their input and
-                // returns to player one's first menu.
+                // Backing out of any player menu closes all of them, re-enables their input,
+                // clears every ready mark and returns to player one's first menu.
                 _PlayerMenus[i].OnMainMenuBack += (object s, EventArgs e) =>
                 {
                     foreach (GameMenu menu in _PlayerMenus)
@@ -182,6 +182,8 @@ namespace TankDogs
                         menu.InputEnabled = true;
                         menu.Hide();
                     }
+                    for (int j = 0; j < _NumberOfPlayer; j++)
+                        _playerSelectionStatus[j] = SelectionStatus.none;
                     _FirstMenu.Show(ControlManager.getInstance().PlayerControls(PlayerIndex.One));
                 };
 
