@@ -83,6 +83,7 @@ namespace XnInSightFramework
 
       if (result == true)
       {
+        _intersections[otherOne.Handle] = otherOne;
         if (CollisionEvent != null)
           CollisionEvent(this, new CollisionEventArgs(this, otherOne, Vector3.Zero));
 
@@ -96,7 +97,8 @@ namespace XnInSightFramework
           otherOne.OnCollision(this, new CollisionEventArgs(otherOne, this, Vector3.Zero));
         }
       }
-      else if (result == false && CollisionLeftEvent != null)
+      // A collision ends only for a pair that collided; either side may have recorded it.
+      else if ((_intersections.Remove(otherOne.Handle) | otherOne._intersections.Remove(_handle)) && CollisionLeftEvent != null)
       {
         CollisionLeftEvent(this, new CollisionLeftEventArgs(this, otherOne, Vector3.Zero));
       }
@@ -152,7 +154,7 @@ namespace XnInSightFramework
 
     public void RemoveIntersection(AbstractBoundingVolume toRemove)
     {
-      if (CollisionLeftEvent != null)
+      if ((_intersections.Remove(toRemove.Handle) | toRemove._intersections.Remove(_handle)) && CollisionLeftEvent != null)
       {
         CollisionLeftEvent(this, new CollisionLeftEventArgs(this, toRemove, Vector3.Zero));
       }

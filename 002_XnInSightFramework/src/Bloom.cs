@@ -44,6 +44,7 @@ namespace XnInSightFramework {
             // window resize.
             XnInSightGame.GetInstance().OnWindowResize += (s, e) =>
             {
+                tempRendertarget.Dispose();
                 tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             };
             Threshold = 0.25f;

@@ -106,6 +106,9 @@ namespace XnInSightFramework
         /// <returns></returns>
         public override bool Intersects(BoundingVolumeList otherOne, TestCorrectness correctness)
         {
+            // With collisions disabled on either list, nothing intersects.
+            if (!_collisionEnable || !otherOne.CollisionEnable)
+                return false;
             if (!_collectionBox.Intersects(otherOne.TopLevelBox))
             {
                 // On a miss, intersections between every pair of children in the two lists are

@@ -66,7 +66,7 @@ namespace XnInSightFramework {
             // in der orginalen Version bewegte sich die Kamera etwas zufllig, wohl manchmal ungewollt sehr weit weg.
             // Die Animation wird wohl dadurch zurckgesetzt.
             if(stretch.Length() >= 2 * _desiredPositionOffset.Length()) {
-                _position = chasePosition + _desiredPositionOffset;
+                _position = _desiredPosition;
                 velocity = new Vector3();
             }
 
@@ -80,7 +80,7 @@ namespace XnInSightFramework {
         /// </summary>
         public void Reset() {
             velocity = Vector3.Zero;
-            Position = _desiredPosition;
+            _position = _desiredPosition;
         }
 
         #region Getters and Setters

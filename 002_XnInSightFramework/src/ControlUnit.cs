@@ -283,13 +283,16 @@ namespace XnInSightFramework
                     secondStickDir.Normalize();
                     // The keys drive the stick the mouse does not, so LeftThumbStick here raises
                     // the right-stick event.
+                    // A toggle since the keys were gathered may name a stick with no handler.
                     if (activeThumb == MouseToThumbStick.LeftThumbStick)
                     {
-                        onRightThumbStick(this, new InputEventArgs(gamepadNumber, InputState.Held, secondStickDir));
+                        if (onRightThumbStick != null)
+                            onRightThumbStick(this, new InputEventArgs(gamepadNumber, InputState.Held, secondStickDir));
                     }
                     else
                     {
-                        onLeftThumbStick(this, new InputEventArgs(gamepadNumber, InputState.Held, secondStickDir));
+                        if (onLeftThumbStick != null)
+                            onLeftThumbStick(this, new InputEventArgs(gamepadNumber, InputState.Held, secondStickDir));
                     }
                     
 
@@ -429,9 +432,9 @@ namespace XnInSightFramework
         private void OnMouseEvents(object sender, LowInputEventArgs ie)
         {
 
-            if (onRightTrigger != null && ie.pressedButton == LowInputEventArgs.InputButtons.MouseLeftButton)
+            if (onLeftTrigger != null && ie.pressedButton == LowInputEventArgs.InputButtons.MouseLeftButton)
             {
-                onRightTrigger(this, new InputEventArgs(gamepadNumber, ie.state, ie.range));
+                onLeftTrigger(this, new InputEventArgs(gamepadNumber, ie.state, ie.range));
             }
             // Toggling only on Released flips the stick once per click. Toggling on every Pressed
             // or Held event would flip it repeatedly while the button is down.

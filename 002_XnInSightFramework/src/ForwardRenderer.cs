@@ -268,6 +268,8 @@ namespace XnInSightFramework
                 // The targets must match the back buffer, so both are recreated at the new
                 // size whenever the window is resized.
                 device.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
+                _Color.Dispose();
+                _Depth.Dispose();
                 _Color = new RenderTarget2D(device,
                 device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight,
                 false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);

@@ -188,6 +188,9 @@ namespace XnInSightFramework
             {
                 _ActiveMenuPoint = newMenuPoint;
                 _IndexOfSelectedElement = 0;
+                // As in Show, the selection moves on to the first selectable entry.
+                while (_ActiveMenuPoint.Entries[_IndexOfSelectedElement] is GameMenuPointGraphic || _ActiveMenuPoint.Entries[_IndexOfSelectedElement].Disabled)
+                    _IndexOfSelectedElement = (_IndexOfSelectedElement + 1) % _ActiveMenuPoint.Entries.Count;
             }
 
             newMenuPoint.Activate();

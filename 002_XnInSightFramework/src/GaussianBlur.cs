@@ -53,6 +53,7 @@ namespace XnInSightFramework {
             tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
 
             XnInSightGame.GetInstance().OnWindowResize += (s, e) => {
+                tempRendertarget.Dispose();
                 tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             };
 
@@ -171,6 +172,7 @@ namespace XnInSightFramework {
             set {
                 targetSize = value;
                 GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
+                tempRendertarget.Dispose();
                 tempRendertarget = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, (int)(device.PresentationParameters.BackBufferWidth * targetSize), (int)(device.PresentationParameters.BackBufferHeight * targetSize), false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
                 recalculateGaussParameters();
             }

@@ -262,7 +262,7 @@ namespace XnInSightFramework
 
             if (DebugDraw.DrawModels == true)
             {
-                foreach (LevelComponent geometry in _ground.Values)
+                foreach (Entity geometry in _ground.Values)
                 {
                     geometry.Draw(cam);
                 }

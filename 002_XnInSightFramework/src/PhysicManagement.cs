@@ -90,6 +90,11 @@ namespace XnInSightFramework
                         insec.Value.Remove(volume.Handle);
                     }
                 }
+                // A partner left with no overlap loses its key too, as in
+                // OnIncomingCollisionLeftEvent, so CheckIntersectionsExist turns false for it.
+                foreach (int partner in _boundingBoxIntersections[volume.Handle])
+                    if (_boundingBoxIntersections.ContainsKey(partner) && _boundingBoxIntersections[partner].Count == 0)
+                        _boundingBoxIntersections.Remove(partner);
                 _boundingBoxIntersections.Remove(volume.Handle);
             }
 

@@ -20,6 +20,11 @@ namespace XnInSightFramework {
 
         protected Texture2D[] _InputTextures = new Texture2D[5];
 
+        /// <summary>
+        /// The back-buffer size the affected area is laid out for; a resize scales the area from it.
+        /// </summary>
+        private Point _BackBufferSize;
+
 
         protected Posteffect(string effect)
             : base(XnInSightGame.GetInstance().Content.Load<Effect>(effect)) {
@@ -45,6 +50,7 @@ namespace XnInSightFramework {
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
             _Output = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             _ResultTexture = new Texture2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight);
+            _BackBufferSize = new Point(device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight);
 
             // Each instance registers its own handler with the game, so every constructed effect
             // takes part in resizing.
@@ -73,6 +79,8 @@ namespace XnInSightFramework {
         /// </summary>
         public void SetViewport(Viewport newViewport) {
             _EffectedArea = newViewport;
+            _Output.Dispose();
+            _ResultTexture.Dispose();
             _Output = new RenderTarget2D(XnInSightGame.GetInstance().GraphicsDevice, newViewport.Width, newViewport.Height, false, XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
             _ResultTexture = new Texture2D(XnInSightGame.GetInstance().GraphicsDevice, newViewport.Width, newViewport.Height);
         }
@@ -94,10 +102,10 @@ namespace XnInSightFramework {
 
             GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
 
-            // The old size has to be read before _Output is replaced below, or the ratio would
-            // always be 1.
-            float targetWidth = _Output.Width;
-            float targetHeight = _Output.Height;
+            // The old back-buffer size has to be read before it is replaced below, or the ratio
+            // would always be 1. _Output is not used, as SetViewport sizes it to the viewport.
+            float targetWidth = _BackBufferSize.X;
+            float targetHeight = _BackBufferSize.Y;
 
             float newTargetWidth = GraphicsDevice.PresentationParameters.BackBufferWidth;
             float newTargetHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
@@ -107,8 +115,11 @@ namespace XnInSightFramework {
             _EffectedArea.Width = (int)((float)_EffectedArea.Width / targetWidth * newTargetWidth);
             _EffectedArea.Height = (int)((float)_EffectedArea.Height / targetHeight * newTargetHeight);
 
+            _Output.Dispose();
+            _ResultTexture.Dispose();
             _Output = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
             _ResultTexture = new Texture2D(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight);
+            _BackBufferSize = new Point(device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight);
         }
 
         public RenderTarget2D EffectOutput {

@@ -154,7 +154,9 @@ namespace XnInSightFramework
       Vector3.Dot(ref b, ref e, out len);
       len *= OneOverAreaTimesSinus;
 
-      if (FrontFaceOnly == true && len < 0)
+      // A triangle behind the ray's start is never hit. A front face winds clockwise as seen
+      // along the ray, which makes areaTimesSinus negative; FrontFaceOnly skips the others.
+      if (len < 0 || (FrontFaceOnly == true && areaTimesSinus > 0))
       {
         return false;
       }
@@ -184,7 +186,8 @@ namespace XnInSightFramework
       // first calculate any vector which lays within the plane
 
       Vector3 a;
-      if (planeNormal == Vector3.Up)
+      // A normal along the Y axis, up or down, has no cross product with Up.
+      if (planeNormal.X == 0.0f && planeNormal.Z == 0.0f)
       {
         a = Vector3.Forward;
       }

@@ -19,6 +19,11 @@ namespace XnInSightFramework.Tests
             Assert.Equal(350, cam.Position.Y, 0);
             Assert.Equal(600, cam.Position.Z, 0);
             Assert.Equal(new Vector3(100, 0, 0), cam.lookAt);
+
+            tank.Position = new Vector3(300, 0, 0);
+            cam.Update(0.016f);
+            cam.Reset();
+            Assert.Equal(new Vector3(300, 350, 600), cam.Position);
         }
 
         [Fact]

@@ -47,9 +47,40 @@ namespace XnInSightFramework.Tests
 
             a.CollisionEnable = false;
             Assert.False(physics.CheckIntersectionsExist(a));
+            Assert.False(physics.CheckIntersectionsExist(b));
             Assert.False(physics.CheckIntersectioOfTwoBoundingVolumes(b, a));
             Assert.False(b.Intersects(a, TestCorrectness.ModelBox));
+
+            BoundingVolumeList one = new BoundingVolumeList(), two = new BoundingVolumeList();
+            one.Add(Box(0, 10));
+            two.Add(Box(5, 10));
+            one.CollisionEnable = false;
+            Assert.False(one.Intersects(two, TestCorrectness.ModelBox));
+            Assert.False(two.Intersects(one, TestCorrectness.ModelBox));
             physics.Clear();
+        }
+
+        [Fact]
+        public void CollisionEndsOnlyForAPairThatCollided()
+        {
+            int ended = 0;
+            AbstractBoundingVolume.CollisionLeftHandler count = (s, e) => ended++;
+            AbstractBoundingVolume.CollisionLeftEvent += count;
+            XnIBoundingBox a = Box(0, 10), b = Box(50, 10);
+            a.Intersects(b, TestCorrectness.ModelBox);
+            b.Intersects(a, TestCorrectness.ModelBox);
+            Assert.Equal(0, ended);
+
+            b.Min = new Vector3(5, 0, 0);
+            b.Max = new Vector3(15, 10, 10);
+            Assert.True(a.Intersects(b, TestCorrectness.ModelBox));
+            b.Min = new Vector3(50, 0, 0);
+            b.Max = new Vector3(60, 10, 10);
+            b.Intersects(a, TestCorrectness.ModelBox);
+            a.Intersects(b, TestCorrectness.ModelBox);
+            AbstractBoundingVolume.CollisionLeftEvent -= count;
+            Assert.Equal(1, ended);
+            PhysicManagement.GetInstance().Clear();
         }
 
         [Fact]

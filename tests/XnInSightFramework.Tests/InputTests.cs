@@ -62,12 +62,31 @@ namespace XnInSightFramework.Tests
             var seen = new List<InputState>();
             ControlUnit.onRightTriggerHandler handler = (s, e) => seen.Add(e.state);
             unit.onRightTrigger += handler;
-            MouseState down = new MouseState(10, 10, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            MouseState down = new MouseState(10, 10, 0, ButtonState.Released, ButtonState.Released, ButtonState.Pressed, ButtonState.Released, ButtonState.Released);
             InputSystem.getInstance().Update(new KeyboardState(), down);
             InputSystem.getInstance().Update(new KeyboardState(), new MouseState());
             unit.onRightTrigger -= handler;
 
             Assert.Equal(new[] { InputState.Pressed, InputState.Released }, seen.ToArray());
+        }
+
+        [Fact]
+        public void KeysGatheredForOneStickAreDroppedWhenAToggleNamesAStickWithNoHandler()
+        {
+            ControlUnit unit = new ControlUnit(PlayerIndex.Four, Keys.Left, Keys.Right, Keys.Up, Keys.Down,
+                Keys.Enter, Keys.Back, Keys.R, Keys.T, Keys.Q, Keys.E, Keys.Tab, Keys.Escape,
+                Keys.LeftControl, Keys.RightControl, Keys.Home, Keys.LeftShift, Keys.Space, Keys.A, Keys.D, Keys.W, Keys.S);
+            var seen = new List<Vector2>();
+            unit.onLeftThumbStick += (s, e) => seen.Add(e.range);
+            MouseState middle = new MouseState(0, 0, 0, ButtonState.Released, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            InputSystem.getInstance().Update(new KeyboardState(Keys.W), middle);
+            // The middle button's release hands the mouse to the left stick, after W was gathered.
+            InputSystem.getInstance().Update(new KeyboardState(Keys.W), new MouseState());
+            unit.Update(0.016f);
+            Assert.DoesNotContain(new Vector2(0, 1), seen);
+            // Another click gives every keyboard-and-mouse unit its mouse stick back.
+            InputSystem.getInstance().Update(new KeyboardState(), middle);
+            InputSystem.getInstance().Update(new KeyboardState(), new MouseState());
         }
     }
 }

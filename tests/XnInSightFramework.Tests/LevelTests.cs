@@ -48,6 +48,21 @@ namespace XnInSightFramework.Tests
         }
 
         [Fact]
+        public void DebugDrawingShowsTheGround()
+        {
+            Level level = Hill();
+            StaticCam cam = Scene.Camera(new Vector3(0, 100, 300), Vector3.Zero);
+            GameFixture.Game.DebugFlag = true;
+            DebugDraw.DrawModels = true;
+            Color[] pixels = Scene.Render(t => { cam.Begin(); level.DrawDebugStuff(cam); });
+            GameFixture.Game.DebugFlag = false;
+            DebugDraw.DrawModels = false;
+            int w = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            int h = GameFixture.Game.GraphicsDevice.PresentationParameters.BackBufferHeight;
+            Assert.NotEqual(Color.Black, Scene.Pixel(pixels, w / 2, h / 2));
+        }
+
+        [Fact]
         public void LevelObjectsBlockTheWay()
         {
             Level level = Hill();

@@ -57,6 +57,50 @@ namespace XnInSightFramework.Tests
             Assert.Equal(Color.Blue, pixels[32 * 64 + 50]);
         }
 
+        /// <summary>
+        /// Resizes as the full-screen toggle does: the back buffer takes the preferred size and the
+        /// game raises OnWindowResize.
+        /// </summary>
+        static void Resize(int width, int height)
+        {
+            GraphicsDeviceManager graphics = (GraphicsDeviceManager)GameFixture.Game.Services.GetService(typeof(IGraphicsDeviceManager));
+            graphics.PreferredBackBufferWidth = width;
+            graphics.PreferredBackBufferHeight = height;
+            GameFixture.Game.FullScreenEnable = !GameFixture.Game.FullScreenEnable;
+        }
+
+        [Fact]
+        public void ResizeReplacesTheTargetsAndScalesAnEffectsArea()
+        {
+            Texture2D colorMap = ForwardRenderer.GetInstance().ColorMap;
+            GaussianBlur blur = new GaussianBlur();
+            RenderTarget2D output = blur.EffectOutput;
+            blur.SetViewport(new Viewport(640, 0, 640, 360));
+            Assert.True(output.IsDisposed);
+            output = blur.EffectOutput;
+
+            Resize(640, 360);
+            Rectangle area = blur.EffectedArea.Bounds;
+            Resize(1280, 720);
+            Assert.Equal(new Rectangle(320, 0, 320, 180), area);
+            Assert.True(output.IsDisposed);
+            Assert.True(colorMap.IsDisposed);
+            Assert.Equal(1280, ForwardRenderer.GetInstance().ColorMap.Width);
+        }
+
+        [Fact]
+        public void VertexIteratorStopsOnTheLastVertex()
+        {
+            VertexBuffer buffer = new VertexBuffer(GameFixture.Game.GraphicsDevice, VertexPositionColor.VertexDeclaration, 2, BufferUsage.None);
+            buffer.SetData(new[] { new VertexPositionColor(new Vector3(1, 2, 3), Color.White), new VertexPositionColor(new Vector3(4, 5, 6), Color.White) });
+            Utils.VertexElementUseageIterator positions = new Utils.VertexElementUseageIterator(buffer, VertexPositionColor.VertexDeclaration, VertexElementUsage.Position, 0);
+            Assert.Equal(new[] { 1f, 2f, 3f }, positions.Element);
+            Assert.True(positions.HasNext());
+            positions.Next();
+            Assert.Equal(new[] { 4f, 5f, 6f }, positions.Element);
+            Assert.False(positions.HasNext());
+        }
+
         [Fact]
         public void BlackWhiteTurnsColoursGrey()
         {

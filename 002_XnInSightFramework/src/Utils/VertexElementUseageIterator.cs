@@ -89,13 +89,13 @@ namespace XnInSightFramework.Utils
         /// </summary>
         public Boolean HasNext()
         {
-            return (_TriangleOffset + currentIndex) <= _Data.Length;
+            return (_TriangleOffset + currentIndex) < _Data.Length;
         }
 
         public void Next()
         {
             // At the end Next does nothing, so the iterator stays on the last vertex.
-            if ((_TriangleOffset + currentIndex) <= _Data.Length)
+            if ((_TriangleOffset + currentIndex) < _Data.Length)
             {
                 currentIndex += _TriangleOffset;
             }
