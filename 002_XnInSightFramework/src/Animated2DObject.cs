@@ -220,8 +220,8 @@ namespace XnInSightFramework
                 {
                     sp.Begin();
                     sp.Draw(_Image,
-                        new Rectangle(current.PositionX + (int)_AnimKeys[0].OffsetX,
-                                      current.PositionY + (int)_AnimKeys[0].OffsetY,
+                        new Rectangle(current.PositionX + _AnimKeys[0].OffsetX,
+                                      current.PositionY + _AnimKeys[0].OffsetY,
                                       (int)(_AnimKeys[0].Width * current.Scale),
                                       (int)(_AnimKeys[0].Height * current.Scale)),
                                       null,
@@ -252,39 +252,39 @@ namespace XnInSightFramework
                 }
                 // Example: keys at 0 and 2 with 0.5 elapsed give 0.25. Two keys with equal Time
                 // would divide by zero.
-                float leaperp = (current.ElapsedTime - _AnimKeys[upperKeyIndex - 1].Time) /
+                float lerpFactor = (current.ElapsedTime - _AnimKeys[upperKeyIndex - 1].Time) /
                                 (_AnimKeys[upperKeyIndex].Time - _AnimKeys[upperKeyIndex - 1].Time);
 
                 // The cast truncates toward zero. For example, offsets 0 and 10 at 0.25 give 2.5,
                 // which becomes 2.
-                int offsetXLeaped = (int)((1.0f - leaperp) * _AnimKeys[upperKeyIndex - 1].OffsetX +
-                                            (leaperp) * _AnimKeys[upperKeyIndex].OffsetX);
+                int offsetXLerped = (int)((1.0f - lerpFactor) * _AnimKeys[upperKeyIndex - 1].OffsetX +
+                                            (lerpFactor) * _AnimKeys[upperKeyIndex].OffsetX);
 
-                int offsetYLeaped = (int)((1.0f - leaperp) * _AnimKeys[upperKeyIndex - 1].OffsetY +
-                                            (leaperp) * _AnimKeys[upperKeyIndex].OffsetY);
+                int offsetYLerped = (int)((1.0f - lerpFactor) * _AnimKeys[upperKeyIndex - 1].OffsetY +
+                                            (lerpFactor) * _AnimKeys[upperKeyIndex].OffsetY);
 
-                int widthLeaped = (int)((1.0f - leaperp) * _AnimKeys[upperKeyIndex - 1].Width +
-                                            (leaperp) * _AnimKeys[upperKeyIndex].Width);
+                int widthLerped = (int)((1.0f - lerpFactor) * _AnimKeys[upperKeyIndex - 1].Width +
+                                            (lerpFactor) * _AnimKeys[upperKeyIndex].Width);
 
-                int heightLeaped = (int)((1.0f - leaperp) * _AnimKeys[upperKeyIndex - 1].Height +
-                                            (leaperp) * _AnimKeys[upperKeyIndex].Height);
+                int heightLerped = (int)((1.0f - lerpFactor) * _AnimKeys[upperKeyIndex - 1].Height +
+                                            (lerpFactor) * _AnimKeys[upperKeyIndex].Height);
 
                 // Colour is blended per component in Vector4 space before being converted to
                 // Color.
-                Vector4 colorLeaped = (1.0f - leaperp) * _AnimKeys[upperKeyIndex - 1].ColorToDraw +
-                                            (leaperp) * _AnimKeys[upperKeyIndex].ColorToDraw;
+                Vector4 colorLerped = (1.0f - lerpFactor) * _AnimKeys[upperKeyIndex - 1].ColorToDraw +
+                                            (lerpFactor) * _AnimKeys[upperKeyIndex].ColorToDraw;
 
                 // Each instance gets its own Begin/End pair.
                 sp.Begin();
                 // The origin is the image centre in texture pixels. Rotation pivots there, and the
                 // rectangle's position marks where that centre is placed.
                 sp.Draw(_Image,
-                    new Rectangle(current.PositionX + (int)offsetXLeaped,
-                                  current.PositionY + (int)offsetYLeaped,
-                                  (int)(widthLeaped * current.Scale),
-                                  (int)(heightLeaped * current.Scale)),
+                    new Rectangle(current.PositionX + offsetXLerped,
+                                  current.PositionY + offsetYLerped,
+                                  (int)(widthLerped * current.Scale),
+                                  (int)(heightLerped * current.Scale)),
                                   null,
-                                  new Color(colorLeaped),
+                                  new Color(colorLerped),
                                   current.Rotation,
                                   new Vector2(_Image.Width / 2, _Image.Height / 2),
                                   SpriteEffects.None,

@@ -37,10 +37,10 @@ namespace XnInSightFramework
 
       public static MenuArguments Create(string Name, GameMenu GameMenu)
       {
-        MenuArguments rtrn;
-        rtrn.Name = Name;
-        rtrn.GameMenu = GameMenu;
-        return rtrn;
+        MenuArguments arguments;
+        arguments.Name = Name;
+        arguments.GameMenu = GameMenu;
+        return arguments;
       }
     }
     public event EventHandler<GenericEventArgs<MenuArguments>> OnActivated;
@@ -104,7 +104,7 @@ namespace XnInSightFramework
       _Entries = new List<GameMenuPoint>();
 
 
-      _DrawScreenQuad = ((ContentManager)XnInSightGame.GetInstance().EmbeddedContent).Load<Effect>("DrawScreenQuad");
+      _DrawScreenQuad = XnInSightGame.GetInstance().EmbeddedContent.Load<Effect>("DrawScreenQuad");
     }
 
     public virtual void AddSubMenuPoint(GameMenuPoint MenuPointToAdd)
@@ -225,8 +225,8 @@ namespace XnInSightFramework
         _ImageActivated = XnInSightGame.GetInstance().Content.Load<Texture2D>(_ImageActivatedPath);
       }
 
-      foreach (GameMenuPoint MP in _Entries)
-        MP.LoadContent();
+      foreach (GameMenuPoint menuPoint in _Entries)
+        menuPoint.LoadContent();
     }
 
     public virtual void Draw(bool Selected)
@@ -236,9 +236,9 @@ namespace XnInSightFramework
       GraphicsDevice.Viewport = XnInSightGame.GetInstance().FullWindowViewport;
 
       SpriteBatch spriteBatch = XnInSightGame.GetInstance().GlobalSpriteBatch;
-      Color Disa = Color.White;
+      Color tint = Color.White;
       if (_disabled)
-        Disa = new Color(0.6f, 0.6f, 0.6f, 1.0f);
+        tint = new Color(0.6f, 0.6f, 0.6f, 1.0f);
 
       spriteBatch.Begin();
       if (Selected && (_ImageActivated == null || _activated == false))
@@ -247,7 +247,7 @@ namespace XnInSightFramework
                                                     XnInSightGame.GetInstance().BaseHeightToWindow(_Menu.Y + _Y),
                                                     XnInSightGame.GetInstance().BaseWidthToWindow(_Width),
                                                     XnInSightGame.GetInstance().BaseHeightToWindow(_Height)),
-                                                    Disa);
+                                                    tint);
         if (_Title != "")
           spriteBatch.DrawString(_Menu.MenuTextFont, _Title, new Vector2(XnInSightGame.GetInstance().BaseWidthToWindow(_Menu.X + _X + _TitlePositionX),
                                                                                 XnInSightGame.GetInstance().BaseHeightToWindow(_Menu.Y + _Y + _TitlePositionY)),
@@ -259,7 +259,7 @@ namespace XnInSightFramework
                                                     XnInSightGame.GetInstance().BaseHeightToWindow(_Menu.Y + _Y),
                                                     XnInSightGame.GetInstance().BaseWidthToWindow(_Width),
                                                     XnInSightGame.GetInstance().BaseHeightToWindow(_Height)),
-                                                    Disa);
+                                                    tint);
         if (_Title != "")
           spriteBatch.DrawString(_Menu.MenuTextFont, _Title, new Vector2(XnInSightGame.GetInstance().BaseWidthToWindow(_Menu.X + _X + _TitlePositionX),
                                                                                 XnInSightGame.GetInstance().BaseHeightToWindow(_Menu.Y + _Y + _TitlePositionY)),
@@ -271,7 +271,7 @@ namespace XnInSightFramework
                                           XnInSightGame.GetInstance().BaseHeightToWindow(_Menu.Y + _Y),
                                           XnInSightGame.GetInstance().BaseWidthToWindow(_Width),
                                           XnInSightGame.GetInstance().BaseHeightToWindow(_Height)),
-                                          Disa);
+                                          tint);
 
         if (_Title != "")
           spriteBatch.DrawString(_Menu.MenuTextFont, _Title, new Vector2(XnInSightGame.GetInstance().BaseWidthToWindow(_Menu.X + _X + _TitlePositionX),

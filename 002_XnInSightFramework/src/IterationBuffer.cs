@@ -16,7 +16,7 @@ namespace XnInSightFramework
         private float[] _vertexData;
         private short[] _indices16;
         private int[] _indices32;
-        private int _triangleOffset;
+        private int _floatsPerVertex;
         private int _stream;
         private Dictionary<VertexElementUsage, Dictionary<short, int>> _useageOffset = new Dictionary<VertexElementUsage, Dictionary<short, int>>();
         private Dictionary<VertexElementUsage, Dictionary<short, int>> _useageSize = new Dictionary<VertexElementUsage, Dictionary<short, int>>();
@@ -28,7 +28,7 @@ namespace XnInSightFramework
             _vertexDeclaration = vertexDeclaration;
             _stream = 0;
             // Stride in floats; element offsets are multiples of 4 bytes.
-            _triangleOffset = vertexDeclaration.VertexStride / 4;
+            _floatsPerVertex = vertexDeclaration.VertexStride / 4;
             _vertexData = new float[vertexBuffer.VertexCount * vertexBuffer.VertexDeclaration.VertexStride / 4];
             vertexBuffer.GetData(_vertexData);
             if (indexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
@@ -47,7 +47,7 @@ namespace XnInSightFramework
             for (int i = 0; i < elements.Length; i++)
             {
                 int offset = elements[i].Offset / 4;
-                int end = i + 1 < elements.Length ? elements[i + 1].Offset / 4 : _triangleOffset;
+                int end = i + 1 < elements.Length ? elements[i + 1].Offset / 4 : _floatsPerVertex;
                 if (!_useageOffset.ContainsKey(elements[i].VertexElementUsage))
                 {
                     _useageOffset.Add(elements[i].VertexElementUsage, new Dictionary<short, int>());
@@ -66,7 +66,7 @@ namespace XnInSightFramework
         public int[] IndexBufferForIteration32 { get { return _indices32; } }
         public Dictionary<VertexElementUsage, Dictionary<short, int>> UseageOffset { get { return _useageOffset; } }
         public Dictionary<VertexElementUsage, Dictionary<short, int>> UseageSize { get { return _useageSize; } }
-        public int TriangleOffset { get { return _triangleOffset; } }
+        public int FloatsPerVertex { get { return _floatsPerVertex; } }
         public int Stream { get { return _stream; } }
     }
 }

@@ -31,7 +31,7 @@ namespace XnInSightFramework
         /// Last ground ray hit, kept for the debug drawing; null when the last ground test found
         /// nothing.
         /// </summary>
-        private RayCastResult bla;
+        private RayCastResult _lastGroundHit;
         private Dictionary<string, Entity> _ground;
         /// <summary>
         /// The ground ray starts this far above the desired position, so ground up to this height
@@ -153,14 +153,14 @@ namespace XnInSightFramework
         public bool CalculatePlayerPositioning(
             Vector3 currentPosition,
             Vector3 currentUpVector,
-            Vector3 disiredPosition,
+            Vector3 desiredPosition,
             out Vector3 resultingPosition,
             out Vector3 resultingUpVector,
             float CollisionTestRadius,
             BoundingBox preTestBox,
             float CollisionHeightOffset)
         {
-            Vector3 RayStartPosition = new Vector3(disiredPosition.X, disiredPosition.Y + _maxStepHeight, disiredPosition.Z);
+            Vector3 RayStartPosition = new Vector3(desiredPosition.X, desiredPosition.Y + _maxStepHeight, desiredPosition.Z);
             
             // Straight down, so the ground is found directly below the target regardless of the
             // current up vector.
@@ -177,7 +177,7 @@ namespace XnInSightFramework
             {
                 resultingPosition = currentPosition;
                 resultingUpVector = currentUpVector;
-                bla = null;
+                _lastGroundHit = null;
                 return false;
             }
 
@@ -200,7 +200,7 @@ namespace XnInSightFramework
 
             // Stored before the obstacle tests, so the debug view shows the ground hit even when
             // the move is then blocked.
-            bla = GroundTestResult;
+            _lastGroundHit = GroundTestResult;
 
 
             RayCastResult CollisionTestResult = new RayCastResult();
@@ -231,7 +231,7 @@ namespace XnInSightFramework
                                 final = GeometryToTest.BoundingVolume.IntersectPerTriangle(CollisionTestResult);
 
                                 // A triangle hit blocks the move only within CollisionTestRadius.
-                                if (final != null && final.Distance <= CollisionTestRadius && final!=null)
+                                if (final != null && final.Distance <= CollisionTestRadius)
                                 {
                                     resultingPosition = currentPosition;
                                     resultingUpVector = currentUpVector;
@@ -267,11 +267,11 @@ namespace XnInSightFramework
                     geometry.Draw(cam);
                 }
             }
-            if (bla != null)
+            if (_lastGroundHit != null)
             {
-                Ray bla2 = new Ray(bla.pickedPosition, bla.InterpolatedNormal);
-                DebugDraw.DrawTriangle(cam, bla.PickedTriangle[0], bla.PickedTriangle[1], bla.PickedTriangle[2], Color.Red.ToVector4());
-                DebugDraw.DrawRay(cam, bla2, 200, Color.Blue.ToVector4());
+                Ray groundNormal = new Ray(_lastGroundHit.pickedPosition, _lastGroundHit.InterpolatedNormal);
+                DebugDraw.DrawTriangle(cam, _lastGroundHit.PickedTriangle[0], _lastGroundHit.PickedTriangle[1], _lastGroundHit.PickedTriangle[2], Color.Red.ToVector4());
+                DebugDraw.DrawRay(cam, groundNormal, 200, Color.Blue.ToVector4());
             }
         }
         #endregion

@@ -78,27 +78,27 @@ namespace XnInSightFramework
       pickingValues.Correctness = correctness;
       pickingValues.CameraPickedFrom = PickedFrom;
 
-      RayCastResult ResultingpickingValues = new RayCastResult();
-      RayCastResult TMP = null;
-      foreach (AbstractBoundingVolumeCollection ABVC in collectionList)
+      RayCastResult resultingPickingValues = new RayCastResult();
+      RayCastResult hit = null;
+      foreach (AbstractBoundingVolumeCollection collection in collectionList)
       {
-        TMP = ABVC.Intersects(pickingValues);
-        if (TMP != null)
+        hit = collection.Intersects(pickingValues);
+        if (hit != null)
         {
-          if (ResultingpickingValues.Distance == 0 || ResultingpickingValues.Distance > TMP.Distance)
+          if (resultingPickingValues.Distance == 0 || resultingPickingValues.Distance > hit.Distance)
           {
-            ResultingpickingValues.CopyValuesFrom(TMP);
+            resultingPickingValues.CopyValuesFrom(hit);
           }
         }
       }
-      if (ResultingpickingValues.Distance == 0)
+      if (resultingPickingValues.Distance == 0)
       {
         cursor.AbovePickableObject = false;
         return null;
       }
       cursor.AbovePickableObject = true;
 
-      return ResultingpickingValues;
+      return resultingPickingValues;
     }
 
     public static RayCastResult Pick(AbstractBoundingVolumeCollection collection, AbstractCamera PickedFrom, Cursor cursor, TestCorrectness correctness)
@@ -132,11 +132,11 @@ namespace XnInSightFramework
       }
       float OneOverAreaTimesSinus = 1.0f / areaTimesSinus;
       Vector3 d; Vector3.Subtract(ref ray.Position, ref vertex1, out d);
-      float onToTwo; Vector3.Dot(ref d, ref h, out onToTwo);
-      onToTwo *= OneOverAreaTimesSinus;
+      float oneToTwo; Vector3.Dot(ref d, ref h, out oneToTwo);
+      oneToTwo *= OneOverAreaTimesSinus;
 
       // intersection outside of triangle
-      if (onToTwo < 0.0 || onToTwo > 1.0)
+      if (oneToTwo < 0.0 || oneToTwo > 1.0)
       {
         return false;
       }
@@ -145,7 +145,7 @@ namespace XnInSightFramework
       oneToThree *= OneOverAreaTimesSinus;
 
       // intersection outside of Triangle
-      if (oneToThree < 0.0 || onToTwo + oneToThree > 1.0)
+      if (oneToThree < 0.0 || oneToTwo + oneToThree > 1.0)
       {
         return false;
       }
@@ -163,8 +163,8 @@ namespace XnInSightFramework
 
       len = System.Math.Abs(len);
 
-      barycentricUVWOut.X = 1.0f - onToTwo - oneToThree;
-      barycentricUVWOut.Y = onToTwo;
+      barycentricUVWOut.X = 1.0f - oneToTwo - oneToThree;
+      barycentricUVWOut.Y = oneToTwo;
       barycentricUVWOut.Z = oneToThree;
 
       intersectionPositionOut = vertex1 * barycentricUVWOut.X + vertex2 * barycentricUVWOut.Y + vertex3 * barycentricUVWOut.Z;
@@ -179,7 +179,7 @@ namespace XnInSightFramework
       float epsilon = 0.00001f;
       distance = 0.0f;
       intersectionPosition = new Vector3();
-      float onToTwo = 0.0f;
+      float oneToTwo = 0.0f;
       float oneToThree = 0.0f;
       barycentricUVW = new Vector3();
 
@@ -206,22 +206,22 @@ namespace XnInSightFramework
       }
 
       Vector3 d = ray.Position - planePoint;
-      onToTwo = Vector3.Dot(d, h);
+      oneToTwo = Vector3.Dot(d, h);
       Vector3 e = Vector3.Cross(d, a);
       oneToThree = Vector3.Dot(-ray.Direction, e);
 
       distance = Vector3.Dot(b, e);
 
-      float FactorToMakeThingsWork = 1.0f / areaTimesSinus;
-      distance = distance * FactorToMakeThingsWork;
+      float oneOverAreaTimesSinus = 1.0f / areaTimesSinus;
+      distance = distance * oneOverAreaTimesSinus;
 
-      onToTwo *= FactorToMakeThingsWork;
-      oneToThree *= FactorToMakeThingsWork;
+      oneToTwo *= oneOverAreaTimesSinus;
+      oneToThree *= oneOverAreaTimesSinus;
 
-      intersectionPosition = planePoint + a * onToTwo + b * oneToThree;
+      intersectionPosition = planePoint + a * oneToTwo + b * oneToThree;
 
-      float AtoIntersection = 1.0f - onToTwo - oneToThree;
-      barycentricUVW = new Vector3(AtoIntersection, onToTwo, oneToThree);
+      float AtoIntersection = 1.0f - oneToTwo - oneToThree;
+      barycentricUVW = new Vector3(AtoIntersection, oneToTwo, oneToThree);
 
       return true;
     }

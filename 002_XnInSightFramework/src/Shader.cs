@@ -32,7 +32,7 @@ namespace XnInSightFramework
     /// <summary>
     /// The depth state gets saved here before the depthpass and gets restored afterwards.
     /// </summary>
-    private DepthStencilState _safedDepthStencilState;
+    private DepthStencilState _savedDepthStencilState;
 
     /// <summary>
     /// Camera values shared by every shader: XNA 3.1 shared them through one effect pool, so
@@ -121,7 +121,7 @@ namespace XnInSightFramework
     
     // The depth state is saved before it is forced on, so EndDepthPass can restore it.
     // Blending is not saved and stays off afterwards.
-    _safedDepthStencilState = device.DepthStencilState;
+    _savedDepthStencilState = device.DepthStencilState;
     device.DepthStencilState = DepthStencilState.Default;
     device.BlendState = BlendState.Opaque;
     _standard.CurrentTechnique = _standard.Techniques["Depth"];
@@ -146,7 +146,7 @@ namespace XnInSightFramework
     {
      
       GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-      device.DepthStencilState = _safedDepthStencilState;
+      device.DepthStencilState = _savedDepthStencilState;
 
     }
 

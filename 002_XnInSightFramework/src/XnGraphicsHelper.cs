@@ -101,10 +101,10 @@ namespace XnInSightFramework
         /// </summary>
         public static void DrawScreenCoordQuad(int x, int y, int width, int height, Effect effectToUse, EffectPass PassToUse, bool TexCoordFullScreen)
         {
-            float Factor = 1f / XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth;
+            float x_Factor = 1f / XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth;
             float y_Factor = 1f / XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight;
-            Vector2 Position = new Vector2(x * Factor, y * y_Factor);
-            Vector2 Size = new Vector2(width * Factor, height * y_Factor);
+            Vector2 Position = new Vector2(x * x_Factor, y * y_Factor);
+            Vector2 Size = new Vector2(width * x_Factor, height * y_Factor);
             DrawNPCQuad(Position, Size, effectToUse, PassToUse, TexCoordFullScreen);
         }
 
@@ -289,11 +289,11 @@ namespace XnInSightFramework
             //save states
             // The quad must not overwrite the depth buffer. Depth testing itself is left as the
             // caller set it.
-            DepthStencilState zoldDepth = device.DepthStencilState;
-            device.DepthStencilState = new DepthStencilState() { DepthBufferEnable = zoldDepth.DepthBufferEnable, DepthBufferFunction = zoldDepth.DepthBufferFunction, DepthBufferWriteEnable = false };
+            DepthStencilState oldDepthState = device.DepthStencilState;
+            device.DepthStencilState = new DepthStencilState() { DepthBufferEnable = oldDepthState.DepthBufferEnable, DepthBufferFunction = oldDepthState.DepthBufferFunction, DepthBufferWriteEnable = false };
 
             // Blending is off so the quad replaces the target's pixels.
-            BlendState alphablendoldDepth = device.BlendState;
+            BlendState oldBlendState = device.BlendState;
             device.BlendState = BlendState.Opaque;
 
             // Only one pass is drawn. Multi-pass techniques need one call per pass, each with its
@@ -306,8 +306,8 @@ namespace XnInSightFramework
             device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, 0, vertices.Length, indices, 0, 2);
 
             //restore saved states
-            device.DepthStencilState = zoldDepth;
-            device.BlendState = alphablendoldDepth;
+            device.DepthStencilState = oldDepthState;
+            device.BlendState = oldBlendState;
 
         }
     }

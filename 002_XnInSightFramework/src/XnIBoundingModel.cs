@@ -563,17 +563,17 @@ namespace XnInSightFramework
             // This strips the bone's translation, leaving only its rotation/scale part. The bone
             // is then applied as that part followed by translate(originalMeshPosition).
             parentBoneMeshTransform *= Matrix.CreateTranslation(-originalMeshPosition);
-            Matrix worldMatrix = Matrix.Invert(_entity.WorldMatrix);
+            Matrix invWorldMatrix = Matrix.Invert(_entity.WorldMatrix);
             Matrix invParentBoneMeshTransform = Matrix.Invert(parentBoneMeshTransform);
             Ray currentRay = new Ray(pickingValues.TestRay.Position, pickingValues.TestRay.Direction);
             // The position undoes the forward chain in reverse order: Position, then WorldMatrix,
             // then the bone translation, then the bone's rotation/scale.
             currentRay.Position -= _entity.Position;
-            currentRay.Position = Vector3.Transform(currentRay.Position, worldMatrix);
+            currentRay.Position = Vector3.Transform(currentRay.Position, invWorldMatrix);
             currentRay.Position -= originalMeshPosition;
             currentRay.Position = Vector3.Transform(currentRay.Position, invParentBoneMeshTransform);
             // The direction is not renormalised, so distances in this space are not world lengths.
-            currentRay.Direction = Vector3.Transform(currentRay.Direction, worldMatrix);
+            currentRay.Direction = Vector3.Transform(currentRay.Direction, invWorldMatrix);
             currentRay.Direction = Vector3.Transform(currentRay.Direction, invParentBoneMeshTransform);
 
             bool intersection = false;
@@ -610,7 +610,7 @@ namespace XnInSightFramework
                     if (pickingValues.Distance > distanceToIntersectionPoint || pickingValues.Distance == 0)
                     {
                         pickingValues.Distance = distanceToIntersectionPoint;
-                        pickingValues.pickedPosition = new Vector3(collisionPoint.X, collisionPoint.Y, collisionPoint.Z);
+                        pickingValues.pickedPosition = collisionPoint;
                         pickingValues.PickedTriangle[0] = tri0;
                         pickingValues.PickedTriangle[1] = tri1;
                         pickingValues.PickedTriangle[2] = tri2;
@@ -645,20 +645,20 @@ namespace XnInSightFramework
             if (intersection)
             {
                 //Wieder zurücktransformieren in ws
-                Matrix invTransformMatrix = parentBoneMeshTransform
+                Matrix transformMatrix = parentBoneMeshTransform
                     * Matrix.CreateTranslation(originalMeshPosition)
                     * _entity.WorldMatrix
                     * Matrix.CreateTranslation(_entity.Position);
-                pickingValues.pickedPosition = Vector3.Transform(pickingValues.pickedPosition, invTransformMatrix);
+                pickingValues.pickedPosition = Vector3.Transform(pickingValues.pickedPosition, transformMatrix);
                 if (pickingValues.NeedNormal)
                 {
                     // The normal skips both translations, because moving a direction has no
                     // meaning.
                     pickingValues.InterpolatedNormal = Vector3.Transform(pickingValues.InterpolatedNormal, parentBoneMeshTransform * _entity.WorldMatrix);
                 }
-                pickingValues.PickedTriangle[0] = Vector3.Transform(pickingValues.PickedTriangle[0], invTransformMatrix);
-                pickingValues.PickedTriangle[1] = Vector3.Transform(pickingValues.PickedTriangle[1], invTransformMatrix);
-                pickingValues.PickedTriangle[2] = Vector3.Transform(pickingValues.PickedTriangle[2], invTransformMatrix);
+                pickingValues.PickedTriangle[0] = Vector3.Transform(pickingValues.PickedTriangle[0], transformMatrix);
+                pickingValues.PickedTriangle[1] = Vector3.Transform(pickingValues.PickedTriangle[1], transformMatrix);
+                pickingValues.PickedTriangle[2] = Vector3.Transform(pickingValues.PickedTriangle[2], transformMatrix);
                 // Distance is recomputed in world space, because the local-space distance is
                 // scaled by the inverse transforms.
                 pickingValues.Distance = (pickingValues.pickedPosition - pickingValues.TestRay.Position).Length();

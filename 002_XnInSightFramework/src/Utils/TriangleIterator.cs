@@ -64,9 +64,9 @@ namespace XnInSightFramework.Utils
     protected int[] _Indices32;
 
     /// <summary>
-    /// Referenz auf den Moffset im Vertexbuffer wenn um ein Dreieck weitergeschaltet wird
+    /// Anzahl der floats pro Vertex im Vertexbuffer
     /// </summary>
-    protected int _TriangleOffset;
+    protected int _FloatsPerVertex;
 
     /// <summary>
     /// Verfügbare Komponenten im Vertexbuffer und der Vertex Declaration
@@ -102,7 +102,7 @@ namespace XnInSightFramework.Utils
       _Indices32 = Buffer.IndexBufferForIteration32;
       _UseageOffset = Buffer.UseageOffset;
       _UseageSize = Buffer.UseageSize;
-      _TriangleOffset = Buffer.TriangleOffset;
+      _FloatsPerVertex = Buffer.FloatsPerVertex;
       _Stream = Buffer.Stream;
     }
 
@@ -121,7 +121,7 @@ namespace XnInSightFramework.Utils
       _Indices32 = Buffer.IndexBufferForIteration32;
       _UseageOffset = Buffer.UseageOffset ;
       _UseageSize = Buffer.UseageSize;
-      _TriangleOffset = Buffer.TriangleOffset;
+      _FloatsPerVertex = Buffer.FloatsPerVertex;
       _Stream = Buffer.Stream;
       // PrimitiveIndex is a position in the index array, not a triangle number. Triangle n starts
       // at 3n, so pass a multiple of 3, e.g. 6 for the third triangle.
@@ -159,19 +159,18 @@ namespace XnInSightFramework.Utils
     Dictionary<Int16, int> sizedictionary = _UseageSize[Useage];
     int usagesize = sizedictionary[UseageIndex];
     // ElementData is not allocated here and must hold at least usagesize floats. Example: index
-    // value 5, _TriangleOffset 8 and offset 3 read _Data[43] onward, so _TriangleOffset is the
-    // per-vertex stride in floats.
+    // value 5, _FloatsPerVertex 8 and offset 3 read _Data[43] onward.
     for (int i = 0; i < usagesize; i++)
     {
       // The index width is tested for every component, so the 16-bit and 32-bit arrays both follow
       // the same addressing rule.
       if (_IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
       {
-        ElementData[i] = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + i];
+        ElementData[i] = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + i];
       }
       else
       {
-        ElementData[i] = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + i];
+        ElementData[i] = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + i];
       }
     }
   }
@@ -198,24 +197,22 @@ namespace XnInSightFramework.Utils
   {
     Dictionary<Int16, int> offsetdictionary = _UseageOffset[Useage];
     int offset = offsetdictionary[BufferIndex];
-    Dictionary<Int16, int> sizedictionary = _UseageSize[Useage];
-    int usagesize = sizedictionary[BufferIndex];
 
     // Always reads four consecutive floats from the element offset, whatever size the declaration
     // gives the element.
     if (_IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
     {
-      ElementData.X = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset];
-      ElementData.Y = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 1];
-      ElementData.Z = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 2];
-      ElementData.W = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 3];
+      ElementData.X = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset];
+      ElementData.Y = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 1];
+      ElementData.Z = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 2];
+      ElementData.W = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 3];
     }
     else
     {
-      ElementData.X = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset];
-      ElementData.Y = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 1];
-      ElementData.Z = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 2];
-      ElementData.W = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 3];
+      ElementData.X = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset];
+      ElementData.Y = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 1];
+      ElementData.Z = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 2];
+      ElementData.W = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 3];
     }
   }
 
@@ -241,22 +238,20 @@ namespace XnInSightFramework.Utils
   {
     Dictionary<Int16, int> offsetdictionary = _UseageOffset[Useage];
     int offset = offsetdictionary[BufferIndex];
-    Dictionary<Int16, int> sizedictionary = _UseageSize[Useage];
-    int usagesize = sizedictionary[BufferIndex];
 
     // Always reads three consecutive floats from the element offset, whatever size the declaration
     // gives the element.
     if (_IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
     {
-      ElementData.X = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset];
-      ElementData.Y = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 1];
-      ElementData.Z = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 2];
+      ElementData.X = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset];
+      ElementData.Y = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 1];
+      ElementData.Z = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 2];
     }
     else
     {
-      ElementData.X = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset];
-      ElementData.Y = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 1];
-      ElementData.Z = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 2];
+      ElementData.X = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset];
+      ElementData.Y = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 1];
+      ElementData.Z = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 2];
     }
   }
 
@@ -283,20 +278,18 @@ namespace XnInSightFramework.Utils
   {
     Dictionary<Int16, int> offsetdictionary = _UseageOffset[Useage];
     int offset = offsetdictionary[BufferIndex];
-    Dictionary<Int16, int> sizedictionary = _UseageSize[Useage];
-    int usagesize = sizedictionary[BufferIndex];
 
     // Always reads two consecutive floats from the element offset, whatever size the declaration
     // gives the element.
     if (_IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
     {
-      ElementData.X = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset];
-      ElementData.Y = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 1];
+      ElementData.X = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset];
+      ElementData.Y = _Data[(_Indices16[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 1];
     }
     else
     {
-      ElementData.X = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset];
-      ElementData.Y = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _TriangleOffset) + offset + 1];
+      ElementData.X = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset];
+      ElementData.Y = _Data[(_Indices32[_CurrentIndex + (int)VertexIndex] * _FloatsPerVertex) + offset + 1];
     }
   }
 

@@ -16,7 +16,7 @@ namespace XnInSightFramework.Utils
         protected VertexDeclaration _VertexDeclaration;
         protected VertexElementUsage _VertexElementUseage;
         protected Int32 currentIndex;
-        protected Int32 _TriangleOffset;
+        protected Int32 _FloatsPerVertex;
         protected float[] _Data;
         protected short _UseageSize;
         protected short _UseageIndex;
@@ -29,7 +29,7 @@ namespace XnInSightFramework.Utils
             _UseageIndex = UseageIndex;
             // This is the vertex stride in floats, so element offsets are assumed to be multiples
             // of 4 bytes. A 32-byte stride gives 8.
-            _TriangleOffset = (_VertexDeclaration.VertexStride/4);
+            _FloatsPerVertex = (_VertexDeclaration.VertexStride/4);
             // The whole buffer is copied once, and edits reach the GPU only through CommitChanges.
             _Data = new float[_VertexBuffer.VertexCount * _VertexBuffer.VertexDeclaration.VertexStride / 4];
             _VertexBuffer.GetData<float>(_Data);
@@ -54,7 +54,7 @@ namespace XnInSightFramework.Utils
                 offsets.Add(elementOffset);
 
             }
-            offsets.Add(this._TriangleOffset);
+            offsets.Add(this._FloatsPerVertex);
             for (Int32 i = 0; i < VertexDeclaration.GetVertexElements().Length; ++i)
             {
                 VertexElement element = VertexDeclaration.GetVertexElements()[i];
@@ -89,15 +89,15 @@ namespace XnInSightFramework.Utils
         /// </summary>
         public Boolean HasNext()
         {
-            return (_TriangleOffset + currentIndex) < _Data.Length;
+            return (_FloatsPerVertex + currentIndex) < _Data.Length;
         }
 
         public void Next()
         {
             // At the end Next does nothing, so the iterator stays on the last vertex.
-            if ((_TriangleOffset + currentIndex) < _Data.Length)
+            if ((_FloatsPerVertex + currentIndex) < _Data.Length)
             {
-                currentIndex += _TriangleOffset;
+                currentIndex += _FloatsPerVertex;
             }
         }
 
