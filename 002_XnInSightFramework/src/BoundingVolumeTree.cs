@@ -218,7 +218,7 @@ namespace XnInSightFramework
 
       //Standard case: if both trees are a leaf, check the elements.
       if (this.IsLeaf && otherOne.IsLeaf)
-        return this.Element.Intersects(((BoundingVolumeTree)otherOne).Element, correctness);
+        return this.Element.Intersects(otherOne.Element, correctness);
 
       bool result = false;
       //optimization of collisioncheck (bounding boxes)

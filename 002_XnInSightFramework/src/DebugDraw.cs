@@ -54,8 +54,6 @@ namespace XnInSightFramework
             // draw 12 lines => 24 indices
             int[] Indices = new int[24];
 
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-
             Vertices[0].Position.X = min.X;
             Vertices[0].Position.Y = min.Y;
             Vertices[0].Position.Z = min.Z;
@@ -185,8 +183,6 @@ namespace XnInSightFramework
             VertexPositionColor[] Vertices = new VertexPositionColor[2];
             int[] Indices = new int[2];
 
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
-
             Vertices[0].Position = a;
             Vertices[1].Position = b;
 
@@ -209,8 +205,6 @@ namespace XnInSightFramework
             VertexPositionColor[] Vertices = new VertexPositionColor[3];
             // The three edges are stored as separate index pairs, so 6 indices draw 3 lines.
             int[] Indices = new int[6];
-
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
 
             Vertices[0].Position = a;
             Vertices[1].Position = b;
@@ -239,8 +233,6 @@ namespace XnInSightFramework
 
             VertexPositionColor[] Vertices = new VertexPositionColor[2];
             int[] Indices = new int[2];
-
-            GraphicsDevice device = XnInSightGame.GetInstance().GraphicsDevice;
 
             Vertices[0].Position = r.Position;
             // Direction is not normalized here. With Direction (0,0,2) and length 5 the line is 10

@@ -53,11 +53,11 @@ namespace XnInSightFramework
                 float ratio = (XnInSightGame.GetInstance().BaseWidthToWindowFactor / XnInSightGame.GetInstance().BaseHeightToWindowFactor);
                 if (ratio > 1.0f)
                 {
-                    _Width = (int)((float)_Width / ratio);
+                    _Width = (int)(_Width / ratio);
                 }
                 else
                 {
-                    _Height = (int)((float)_Height * ratio);
+                    _Height = (int)(_Height * ratio);
                 }
             }
 

@@ -67,8 +67,8 @@ namespace XnInSightFramework
 
                     // For example, a 1280 pixel wide back buffer with xSize 1920 gives _xScale
                     // 0.667.
-                    _xScale = ((float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth / (float)GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["xSize"]);
-                    _yScale = (float)(XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight / (float)GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["ySize"]);  // scale to change from base coordinate system to window coordiante system
+                    _xScale = ((float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth / GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["xSize"]);
+                    _yScale = ((float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight / GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["ySize"]);  // scale to change from base coordinate system to window coordiante system
                 }
             };
 

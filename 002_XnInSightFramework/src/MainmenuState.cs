@@ -32,8 +32,8 @@ namespace XnInSightFramework
             ControlManager.getInstance();
 
             // For example, a 1280x720 back buffer gives _xScale 0.667 and _yScale 0.5625.
-            _xScale = ((float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth / (float)xSize);
-            _yScale = (float)(XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight / (float)ySize);  // scale to change from base coordinate system to window coordiante system
+            _xScale = ((float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth / xSize);
+            _yScale = ((float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight / ySize);  // scale to change from base coordinate system to window coordiante system
 
             _MenuSelections = new MenuSelections();
             _MenuSelections.IntProperties.Add("xSize", xSize);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 namespace XnInSightFramework
 {
     /// <summary>
@@ -27,24 +28,24 @@ namespace XnInSightFramework
         }
         private PhysicManagement()
         {
-            _collisionTestRules = new System.Collections.Generic.List<XnInSightFramework.CollisionTestRule>();
-            _boundingBoxIntersections = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
+            _collisionTestRules = new List<CollisionTestRule>();
+            _boundingBoxIntersections = new Dictionary<int, List<int>>();
             AbstractBoundingVolume.CollisionEvent += new AbstractBoundingVolume.CollisionDetectedHandler(OnIncomingCollisionEvent);
             AbstractBoundingVolume.CollisionLeftEvent += new AbstractBoundingVolume.CollisionLeftHandler(OnIncomingCollisionLeftEvent);
 
             // Single pickable volumes share one BoundingVolumeList, which is always stored as the
             // first collection.
-            _pickableObjects = new System.Collections.Generic.List<AbstractBoundingVolumeCollection>();
+            _pickableObjects = new List<AbstractBoundingVolumeCollection>();
             _pickableSingleObjects = new BoundingVolumeList();
             _pickableObjects.Add(_pickableSingleObjects);
         }
         #endregion
         #region Fields Zone
 
-        private System.Collections.Generic.List<CollisionTestRule> _collisionTestRules;
-        private System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> _boundingBoxIntersections;
+        private List<CollisionTestRule> _collisionTestRules;
+        private Dictionary<int, List<int>> _boundingBoxIntersections;
 
-        private System.Collections.Generic.List<AbstractBoundingVolumeCollection> _pickableObjects;
+        private List<AbstractBoundingVolumeCollection> _pickableObjects;
         private BoundingVolumeList _pickableSingleObjects;
         #endregion
 
@@ -83,7 +84,7 @@ namespace XnInSightFramework
             {
                 // Only the value lists change inside the loop. The key is removed after
                 // enumeration ends.
-                foreach (System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.List<int>> insec in _boundingBoxIntersections)
+                foreach (KeyValuePair<int, List<int>> insec in _boundingBoxIntersections)
                 {
                     if (insec.Value.Contains(volume.Handle))
                     {
@@ -100,7 +101,7 @@ namespace XnInSightFramework
 
         }
 
-        public System.Collections.Generic.List<int> GetIntersectionsOfAnBoundingVolume(AbstractBoundingVolume volume)
+        public List<int> GetIntersectionsOfAnBoundingVolume(AbstractBoundingVolume volume)
         {
             // Throws KeyNotFoundException when the volume has no current overlaps. Call
             // CheckIntersectionsExist first.
@@ -138,7 +139,7 @@ namespace XnInSightFramework
             // 2:[1]}.
             if (!_boundingBoxIntersections.ContainsKey(ie.VolumeOne.Handle))
             {
-                System.Collections.Generic.List<int> temp = new System.Collections.Generic.List<int>();
+                List<int> temp = new List<int>();
                 temp.Add(ie.VolumeTwo.Handle);
                 _boundingBoxIntersections.Add(ie.VolumeOne.Handle, temp);
             }
@@ -152,7 +153,7 @@ namespace XnInSightFramework
 
             if (!_boundingBoxIntersections.ContainsKey(ie.VolumeTwo.Handle))
             {
-                System.Collections.Generic.List<int> temp = new System.Collections.Generic.List<int>();
+                List<int> temp = new List<int>();
                 temp.Add(ie.VolumeOne.Handle);
                 _boundingBoxIntersections.Add(ie.VolumeTwo.Handle, temp);
             }
@@ -197,7 +198,7 @@ namespace XnInSightFramework
         /// <summary>
         /// Returns the live list, so changes made by callers affect picking here.
         /// </summary>
-        public System.Collections.Generic.List<AbstractBoundingVolumeCollection> PickableObjects
+        public List<AbstractBoundingVolumeCollection> PickableObjects
         {
             get { return _pickableObjects; }
         }

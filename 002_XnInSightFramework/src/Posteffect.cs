@@ -110,10 +110,10 @@ namespace XnInSightFramework {
             float newTargetWidth = GraphicsDevice.PresentationParameters.BackBufferWidth;
             float newTargetHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
 
-            _EffectedArea.X = (int)((float)_EffectedArea.X / targetWidth * newTargetWidth);
-            _EffectedArea.Y = (int)((float)_EffectedArea.Y / targetHeight * newTargetHeight);
-            _EffectedArea.Width = (int)((float)_EffectedArea.Width / targetWidth * newTargetWidth);
-            _EffectedArea.Height = (int)((float)_EffectedArea.Height / targetHeight * newTargetHeight);
+            _EffectedArea.X = (int)(_EffectedArea.X / targetWidth * newTargetWidth);
+            _EffectedArea.Y = (int)(_EffectedArea.Y / targetHeight * newTargetHeight);
+            _EffectedArea.Width = (int)(_EffectedArea.Width / targetWidth * newTargetWidth);
+            _EffectedArea.Height = (int)(_EffectedArea.Height / targetHeight * newTargetHeight);
 
             _Output.Dispose();
             _ResultTexture.Dispose();

@@ -151,9 +151,9 @@ namespace XnInSightFramework
         /// <returns>The surrounding BoundingBox of this boundingsphere</returns>
         public override BoundingBox GetSurroundingBox()
         {
-            // The result spans Center ± Radius on each axis. Merging identical boxes leaves them
-            // unchanged. Centre (0,1,0) with radius 2 gives min (-2,-1,-2) and max (2,3,2).
-            return BoundingBox.CreateMerged(new BoundingBox(new Vector3(sphere.Center.X - sphere.Radius, sphere.Center.Y - sphere.Radius, sphere.Center.Z - sphere.Radius), new Vector3(sphere.Center.X + sphere.Radius, sphere.Center.Y + sphere.Radius, sphere.Center.Z + sphere.Radius)), BoundingBox.CreateMerged(BoundingBox.CreateFromSphere(sphere), BoundingBox.CreateFromSphere(sphere)));
+            // The result spans Center ± Radius on each axis. Centre (0,1,0) with radius 2 gives
+            // min (-2,-1,-2) and max (2,3,2).
+            return BoundingBox.CreateFromSphere(sphere);
         }
 
         /// <summary>
