@@ -63,8 +63,8 @@ namespace XnInSightFramework {
 
             _position += velocity * dt;
 
-            // in der orginalen Version bewegte sich die Kamera etwas zufllig, wohl manchmal ungewollt sehr weit weg.
-            // Die Animation wird wohl dadurch zurckgesetzt.
+            // in der orginalen Version bewegte sich die Kamera etwas zufällig, wohl manchmal ungewollt sehr weit weg.
+            // Die Animation wird wohl dadurch zurückgesetzt.
             if(stretch.Length() >= 2 * _desiredPositionOffset.Length()) {
                 _position = _desiredPosition;
                 velocity = new Vector3();

@@ -8,8 +8,8 @@ namespace XnInSightFramework
     /// One ControlUnit per connected gamepad, then one keyboard-and-mouse unit on the next player
     /// index. Layout of the keyboard unit: arrows for the d-pad, Enter for A, Backspace for B,
     /// Escape for Back, Tab for Start, W/A/S/D for the stick the mouse does not drive, the mouse
-    /// for the other one, left mouse button or Space for the right trigger and Left Shift for the
-    /// left trigger.
+    /// for the other one, right mouse button or Space for the right trigger and left mouse button
+    /// or Left Shift for the left trigger.
     /// </summary>
     public class ControlManager
     {
