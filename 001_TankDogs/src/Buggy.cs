@@ -22,11 +22,11 @@ namespace TankDogs
 
         private Vector3 _lastMovement;
 
-        private float stearAngle;
+        private float steerAngle;
 
         private Matrix wheelRollMatrixLeft = Matrix.Identity;
         private Matrix wheelRollMatrixRight = Matrix.Identity;
-        private Matrix wheelStearMatrix = Matrix.Identity;
+        private Matrix wheelSteerMatrix = Matrix.Identity;
 
         private Matrix leftBackWheelTransform;
         private Matrix rightBackWheelTransform;
@@ -60,7 +60,7 @@ namespace TankDogs
             base.Initialise();
             _lastMovement = new Vector3();
             _movingOrientation = 0;
-            stearAngle = 0;
+            steerAngle = 0;
 
             wheelStones = new WheelStones();
             leftBackWheelStones = new Emitter(wheelStones, 20, this.tank.Owner.PlayerPosition);
@@ -101,8 +101,8 @@ namespace TankDogs
             _lastMovement.X -= _turningSpeed * input.X * input.Y;
             _lastMovement.Z -= tank.TankSpeed * input.Y;
             // Front wheels are turned up to 0.8 radians either way for full stick input.
-            wheelStearMatrix = Matrix.CreateRotationX(input.X * 0.8f);
-            stearAngle = input.X * 0.8f;
+            wheelSteerMatrix = Matrix.CreateRotationX(input.X * 0.8f);
+            steerAngle = input.X * 0.8f;
         }
 
         public override void OnSpawn(SpawnPoint spawnPoint)
@@ -155,32 +155,32 @@ namespace TankDogs
 
             Vector3 newLocation = this.Position + Vector3.Transform(_lastMovement, WorldMatrix);
 
-            Vector3 dummyNormal = newLocation;
+            Vector3 resolvedPosition = newLocation;
             Vector3 newLocationWorldUp = WorldUpSafe;
             if (((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel != null)
             {
                 ((TDGamePlayState)GameStateManager.getInstance().GamePlay).CurrentLevel.CalculatePlayerPositioning(Position,
-                    WorldUpSafe, newLocation, out dummyNormal, out newLocationWorldUp, Player.CollisionRadius, this.tank.BoundingVolume.TopLevelBox, Player.CollisionHeightOffset);
+                    WorldUpSafe, newLocation, out resolvedPosition, out newLocationWorldUp, Player.CollisionRadius, this.tank.BoundingVolume.TopLevelBox, Player.CollisionHeightOffset);
 
-                Vector3 orfBack = WorldMatrix.Forward;
+                Vector3 forward = WorldMatrix.Forward;
                 // Sets Y so the forward vector is perpendicular to the previous ground normal,
                 // which lays the heading flat on the slope.
-                orfBack.Y = -(orfBack.X * WorldUpSafe.X + orfBack.Z * WorldUpSafe.Z) / WorldUpSafe.Y;
-                orfBack.Normalize();
+                forward.Y = -(forward.X * WorldUpSafe.X + forward.Z * WorldUpSafe.Z) / WorldUpSafe.Y;
+                forward.Normalize();
 
-                WorldMatrix = Matrix.CreateWorld(Vector3.Zero, orfBack, newLocationWorldUp);
+                WorldMatrix = Matrix.CreateWorld(Vector3.Zero, forward, newLocationWorldUp);
             }
 
-            // dummyNormal holds the resolved new position, so dist is the distance actually
-            // travelled. With no level loaded it stays at the unadjusted new location.
-            float dist = (Position - dummyNormal).Length();
+            // dist is the distance actually travelled. With no level loaded the resolved position
+            // stays at the unadjusted new location.
+            float dist = (Position - resolvedPosition).Length();
             // Wheel turn is distance over 12 in radians; for example, 24 units gives 2 radians.
-            float wheelTurnTimes2PI = dist / 12f;
+            float wheelTurn = dist / 12f;
             // Left and right wheels turn opposite ways about local Z because their bones face in
             // mirror image.
             int backwards = _lastMovement.Z > 0 ? 1 : -1;
-            wheelRollMatrixLeft *= Matrix.CreateRotationZ(wheelTurnTimes2PI * -backwards);
-            wheelRollMatrixRight *= Matrix.CreateRotationZ(wheelTurnTimes2PI * backwards);
+            wheelRollMatrixLeft *= Matrix.CreateRotationZ(wheelTurn * -backwards);
+            wheelRollMatrixRight *= Matrix.CreateRotationZ(wheelTurn * backwards);
 
             // Exhaust grows with speed; standing still gives 30 particles per second at scale 20,
             // and 200 units per second gives 60 at scale 55.
@@ -189,8 +189,8 @@ namespace TankDogs
             leftExhaust.ParticlesPerSecond = ppS;
             rightExhaust.ParticlesPerSecond = ppS;
 
-            Vector3 EmitterLeftPosition = dummyNormal - 11.5f * WorldMatrix.Right + 28 * WorldMatrix.Up - 22 * WorldMatrix.Forward;
-            Vector3 EmitterRightPosition = dummyNormal + 11.5f * WorldMatrix.Right + 28 * WorldMatrix.Up - 22 * WorldMatrix.Forward;
+            Vector3 EmitterLeftPosition = resolvedPosition - 11.5f * WorldMatrix.Right + 28 * WorldMatrix.Up - 22 * WorldMatrix.Forward;
+            Vector3 EmitterRightPosition = resolvedPosition + 11.5f * WorldMatrix.Right + 28 * WorldMatrix.Up - 22 * WorldMatrix.Forward;
             Vector3 EmitterDirection = WorldMatrix.Backward;
             EmitterDirection *= 20f;
 
@@ -212,15 +212,15 @@ namespace TankDogs
             // Stones are thrown mostly upward; the front pair use a velocity rotated by the steer
             // angle.
             Vector3 velo = 5f * WorldMatrix.Forward + 20f * WorldMatrix.Up;
-            Vector3 turnVelo = Vector3.Transform(velo, Matrix.CreateRotationY(-stearAngle));
+            Vector3 turnVelo = Vector3.Transform(velo, Matrix.CreateRotationY(-steerAngle));
             // The backward offset is used for the front wheels and the forward offset for the back
             // wheels.
-            leftBackWheelStones.Update(dt, dummyNormal + positionOffset - wheelOffsetSide + fromCenterForward, velo);
-            rightBackWheelStones.Update(dt, dummyNormal + positionOffset + wheelOffsetSide + fromCenterForward, velo);
-            leftFrontWheelStones.Update(dt, dummyNormal + positionOffset - wheelOffsetSide + fromCenterBackward, turnVelo);
-            rightFrontWheelStones.Update(dt, dummyNormal + positionOffset + wheelOffsetSide + fromCenterBackward, turnVelo);
+            leftBackWheelStones.Update(dt, resolvedPosition + positionOffset - wheelOffsetSide + fromCenterForward, velo);
+            rightBackWheelStones.Update(dt, resolvedPosition + positionOffset + wheelOffsetSide + fromCenterForward, velo);
+            leftFrontWheelStones.Update(dt, resolvedPosition + positionOffset - wheelOffsetSide + fromCenterBackward, turnVelo);
+            rightFrontWheelStones.Update(dt, resolvedPosition + positionOffset + wheelOffsetSide + fromCenterBackward, turnVelo);
 
-            this.Position = dummyNormal;
+            this.Position = resolvedPosition;
             // The new ground normal is stored for next frame's slope tilt, and the resolved
             // position is written back to the owner.
             WorldUpSafe = newLocationWorldUp;
@@ -233,8 +233,8 @@ namespace TankDogs
             // then the front wheels' steer, so they roll about their own axle.
             Bones[Model.Meshes["LeftBackWheel"].ParentBone.Index] = wheelRollMatrixLeft * leftBackWheelTransform;
             Bones[Model.Meshes["RightBackWheel"].ParentBone.Index] = wheelRollMatrixRight * rightBackWheelTransform;
-            Bones[Model.Meshes["LeftFrontWheel"].ParentBone.Index] = wheelRollMatrixLeft * wheelStearMatrix * leftFrontWheelTransform;
-            Bones[Model.Meshes["RightFrontWheel"].ParentBone.Index] = wheelRollMatrixRight * wheelStearMatrix * rightFrontWheelTransform;
+            Bones[Model.Meshes["LeftFrontWheel"].ParentBone.Index] = wheelRollMatrixLeft * wheelSteerMatrix * leftFrontWheelTransform;
+            Bones[Model.Meshes["RightFrontWheel"].ParentBone.Index] = wheelRollMatrixRight * wheelSteerMatrix * rightFrontWheelTransform;
         }
     }
 }

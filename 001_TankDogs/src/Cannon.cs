@@ -11,8 +11,8 @@ namespace TankDogs
     /// </summary>
     class Cannon : Weapon
     {
-        private Matrix orginalCannonMatrix;
-        private Matrix orginalBase2Matrix;
+        private Matrix originalCannonMatrix;
+        private Matrix originalBase2Matrix;
         private Vector3 _firePositionLocal = new Vector3(0f, 3.5f, -14.5f);
         private Vector3 _fineTunePositionOffset = new Vector3(0f, 10f, 0f);
 
@@ -45,8 +45,8 @@ namespace TankDogs
 
             // The rest poses are stored once so each update builds the rotation from them instead
             // of stacking on the last frame.
-            orginalCannonMatrix = this.Bones[this.Model.Meshes["Cannon"].ParentBone.Index];
-            orginalBase2Matrix = this.Bones[this.Model.Meshes["CannonBase2"].ParentBone.Index];
+            originalCannonMatrix = this.Bones[this.Model.Meshes["Cannon"].ParentBone.Index];
+            originalBase2Matrix = this.Bones[this.Model.Meshes["CannonBase2"].ParentBone.Index];
         }
 
         public override void Update(float dt)
@@ -80,7 +80,7 @@ namespace TankDogs
             m.Forward = angle;
             m.Right = Vector3.Normalize(Vector3.Cross(angle, Vector3.Up));
             m.Up = Vector3.Normalize(Vector3.Cross(m.Right, angle));
-            this.Bones[this.Model.Meshes["Cannon"].ParentBone.Index] = this.orginalCannonMatrix * m;
+            this.Bones[this.Model.Meshes["Cannon"].ParentBone.Index] = this.originalCannonMatrix * m;
 
             // The base only turns about the vertical axis, so pitch is dropped.
             angle.Y = 0.0f;
@@ -89,7 +89,7 @@ namespace TankDogs
             m.Forward = angle;
             m.Right = Vector3.Normalize(Vector3.Cross(angle, Vector3.Up));
             m.Up = Vector3.Up;
-            this.Bones[this.Model.Meshes["CannonBase2"].ParentBone.Index] = this.orginalBase2Matrix * m;
+            this.Bones[this.Model.Meshes["CannonBase2"].ParentBone.Index] = this.originalBase2Matrix * m;
 
             // The muzzle point follows the barrel bone, so fire position and direction match the
             // drawn barrel.

@@ -60,7 +60,7 @@ namespace TankDogs
             _inGameChaseCam = new ChaseCamera(playerScreen, 45.0F, 50.0F, 3000.0F, _tank.Chassis);
             _inGameChaseCam.PositionOffset = _CamStdOffset;
             _inGameChaseCam.Position = this._playerPosition;
-            _cursor = new Cursor((XnInSightGame.GetInstance().EmbeddedContent).Load<Texture2D>("cursor_cross"), _inGameChaseCam, Color.White, Vector2.Zero);
+            _cursor = new Cursor(XnInSightGame.GetInstance().EmbeddedContent.Load<Texture2D>("cursor_cross"), _inGameChaseCam, Color.White, Vector2.Zero);
             _cursor.ColorPicked = Color.White;
             _playerControls.onLeftTrigger += new ControlUnit.onLeftTriggerHandler(Sniff);
             _playerControls.onRightThumbStick += new ControlUnit.onRightThumbStickHandler(Aim);
@@ -136,14 +136,14 @@ namespace TankDogs
 
                     // Both positions go through view and projection without dividing by W, so the
                     // direction is only approximate in screen space.
-                    Vector3 a = this._playerPosition;
-                    a = Vector3.Transform(a, this._inGameChaseCam.ViewMatrix);
-                    a = Vector3.Transform(a, this._inGameChaseCam.ProjectionMatrix);
+                    Vector3 playerProj = this._playerPosition;
+                    playerProj = Vector3.Transform(playerProj, this._inGameChaseCam.ViewMatrix);
+                    playerProj = Vector3.Transform(playerProj, this._inGameChaseCam.ProjectionMatrix);
 
                     Vector3 closestPlayerProj = closestPlayerPosition;
                     closestPlayerProj = Vector3.Transform(closestPlayerProj, this._inGameChaseCam.ViewMatrix);
                     closestPlayerProj = Vector3.Transform(closestPlayerProj, this._inGameChaseCam.ProjectionMatrix);
-                    Vector2 playerToOtherPlayer = new Vector2(closestPlayerProj.X - a.X, closestPlayerProj.Y - a.Y);
+                    Vector2 playerToOtherPlayer = new Vector2(closestPlayerProj.X - playerProj.X, closestPlayerProj.Y - playerProj.Y);
                     playerToOtherPlayer.Normalize();
                     // Measured from screen up, not from the X axis: a target straight to the right
                     // (1,0) gives pi/2.
@@ -280,10 +280,10 @@ namespace TankDogs
                 {
                     float t = 0;
                     this.target = new Vector3();
-                    Vector3 intersectionNormal = new Vector3();
+                    Vector3 barycentricUVW = new Vector3();
                     // With nothing picked, the aim falls onto the plane through the muzzle
                     // perpendicular to the chassis up vector.
-                    bool success = RayCasting.PlaneIntersection(this._cursor.AimingRay, this._tank.Weapon.FirePosition, this._tank.Chassis.WorldMatrix.Up, out t, out this.target, out intersectionNormal);
+                    bool success = RayCasting.PlaneIntersection(this._cursor.AimingRay, this._tank.Weapon.FirePosition, this._tank.Chassis.WorldMatrix.Up, out t, out this.target, out barycentricUVW);
                     if (!success || t == 0)
                     {
                         // Falls back to a point 5000 units along the aiming ray when the plane is

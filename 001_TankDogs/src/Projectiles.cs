@@ -65,10 +65,10 @@ namespace TankDogs
         {
             for (int i = 0; i < this._number; i++)
             {
-                XnIBoundingSphere bBox = new XnIBoundingSphere(_positions[i], this._radius);
-                _collisionBoxes.Add(bBox);
-                ((AbstractBoundingVolume)(bBox)).CollisionEnable = false;
-                ((AbstractBoundingVolume)(bBox)).OnCollision += new EventHandler<CollisionEventArgs>(OnCollision);
+                XnIBoundingSphere sphere = new XnIBoundingSphere(_positions[i], this._radius);
+                _collisionBoxes.Add(sphere);
+                sphere.CollisionEnable = false;
+                sphere.OnCollision += new EventHandler<CollisionEventArgs>(OnCollision);
             }
 
             Shader = new PhongShader();
@@ -118,23 +118,23 @@ namespace TankDogs
 
         protected void OnCollision(object sender, CollisionEventArgs args)
         {
-            AbstractBoundingVolume BV, other;
+            AbstractBoundingVolume own, other;
             // Either side of the collision may be ours; events not involving this pool are
             // ignored.
             if (_collisionBoxes.VolumeList.Contains(args.VolumeOne))
             {
-                BV = args.VolumeOne;
+                own = args.VolumeOne;
                 other = args.VolumeTwo;
             }
             else if (_collisionBoxes.VolumeList.Contains(args.VolumeTwo))
             {
-                BV = args.VolumeTwo;
+                own = args.VolumeTwo;
                 other = args.VolumeOne;
             }
             else
                 return;
 
-            int i = _collisionBoxes.VolumeList.IndexOf(BV);
+            int i = _collisionBoxes.VolumeList.IndexOf(own);
             if (this.OnHit != null)
             {
                 RayCastResult r = new RayCastResult();

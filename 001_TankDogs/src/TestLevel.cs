@@ -159,7 +159,7 @@ namespace TankDogs
                                     XnInSightGame.GetInstance().Content.Load<Texture2D>(@"Textures\wall_normal"),
                                     XnInSightGame.GetInstance().Content.Load<Texture2D>(@"Textures\wall_height"));
 
-            Material TestBridgeMadt = new Material(new Vector4(0.05f, 0.05f, 0.05f, 1),
+            Material TestBridgeMat = new Material(new Vector4(0.05f, 0.05f, 0.05f, 1),
                                     XnInSightGame.GetInstance().Content.Load<Texture2D>(@"Textures\Levels\FF_Slate_Color"),
                                     XnInSightGame.GetInstance().Content.Load<Texture2D>(@"Textures\Levels\FF_Slate_Diffuse"),
                                     10.0f,
@@ -230,7 +230,7 @@ namespace TankDogs
                 // These lookups index the collection by key and would throw if the entity had not
                 // been added. That is why they run under the same flag as the calls that add them.
                 base.Entities.Collection["Wall"].Material = TestMat;
-                base.Entities.Collection["Bridge"].Material = TestBridgeMadt;
+                base.Entities.Collection["Bridge"].Material = TestBridgeMat;
                 base.Entities.Collection["BridgeWay"].Material = StoneMat;
 
                 base.Entities.Collection["DogHouse"].Material = DoghouseMat;
@@ -247,8 +247,8 @@ namespace TankDogs
         }
         public override void UnloadContent()
         {
-            // The four lights are removed here. The shown code never adds them, so each removal
-            // depends on the Light instance having been registered elsewhere.
+            // Each light added itself to the LightManager when it was built in LoadContent, so
+            // the four are removed here.
             LightManager.GetInstance().removeLight(light0);
             LightManager.GetInstance().removeLight(light1);
             LightManager.GetInstance().removeLight(light2);
