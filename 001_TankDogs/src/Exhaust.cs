@@ -33,9 +33,9 @@ namespace TankDogs
             this.MaxStartSize = 0.3f;
             this.MaxColor = Color.White;
             this.MinColor = Color.DarkGray;
-            this.StartColor = new Color((byte)255, (byte)255, (byte)255, (byte)255);
+            this.StartColor = new Color(255, 255, 255, 255);
             // Alpha falls from 255 to 100, so the smoke fades without fully vanishing.
-            this.EndColor = new Color((byte)255, (byte)255, (byte)255, (byte)100);
+            this.EndColor = new Color(255, 255, 255, 100);
             this.MinEndSize = 0.3f;
             this.MaxEndSize = 1.7f;
         }

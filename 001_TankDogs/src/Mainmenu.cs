@@ -191,8 +191,7 @@ namespace TankDogs
                 string playerNumber = "";
                 // Picks the header image name; a player with none of these input types keeps the
                 // empty name passed to the load.
-                if (ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.GamePad
-                    || ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.GamePad)
+                if (ControlManager.getInstance().PlayerControls((PlayerIndex)i).InputType == ControlUnit.ControlType.GamePad)
                 {
                     if (i == 0)
                         playerNumber = "PlayerOne";

@@ -543,8 +543,8 @@ namespace TankDogs
         {
             // Scale factors map the menu's chosen resolution to the real back buffer, so the 20
             // unit insets keep the same share of the screen after a resize or a fullscreen toggle.
-            _xScale = (float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth / (float)GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["xSize"];
-            _yScale = (float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight / (float)GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["ySize"];
+            _xScale = (float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferWidth / GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["xSize"];
+            _yScale = (float)XnInSightGame.GetInstance().GraphicsDevice.PresentationParameters.BackBufferHeight / GameStateManager.getInstance().Mainmenu.MenuSelections.IntProperties["ySize"];
 
             int xInsets = (int)(20 * _xScale) ;
             int yInsets = (int)(20 * _yScale);

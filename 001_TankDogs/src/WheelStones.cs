@@ -34,8 +34,8 @@ namespace TankDogs
             this.MaxEndSize = 3f;
             this.MinColor = Color.DimGray;
             this.MaxColor = Color.SaddleBrown;
-            this.StartColor = new Color((byte)255, (byte)255, (byte)255, (byte)255);
-            this.EndColor = new Color((byte)255, (byte)255, (byte)255, (byte)200);
+            this.StartColor = new Color(255, 255, 255, 255);
+            this.EndColor = new Color(255, 255, 255, 200);
         }
     }
 }
